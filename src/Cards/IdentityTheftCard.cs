@@ -1,0 +1,37 @@
+using ModdingUtils.Extensions;
+using EvtaLix.Core;
+using EvtaLix.Effects;
+
+namespace EvtaLix.Cards;
+
+// Steals any card in an enemy's Card Bar on click. Stacks, so you can run more than one
+public class IdentityTheftCard : ZenCard
+{
+    /// <summary>
+    /// Only flags are set here. This class grants no stats and does no stealing itself.
+    /// </summary>
+    public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
+    {
+        // Can be taken more than once
+        cardInfo.allowMultiple = true;
+
+        // Keep other effects from reassigning this card
+        try { cardInfo.GetAdditionalData().canBeReassigned = false; }
+        catch { }
+    }
+
+    protected override string GetTitle() => "Identity Theft";
+    protected override string GetDescription() => "Click any card in an enemy's card bar to <color=#FFC233>Steal</color> it. They lose it, you get it.";
+    /// <summary>
+    /// Asks ExtraRarity for the "Legendary" rarity, with Rare passed as the other value.
+    /// </summary>
+    protected override CardInfo.Rarity GetRarity() => ExtraRarity("Legendary", CardInfo.Rarity.Rare);
+    protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.EvilPurple;
+    /// <summary>
+    /// Single-space strings give one blank positive stat row.
+    /// </summary>
+    protected override CardInfoStat[] GetStats() =>
+    [
+        Stat(true, " ", " "),
+    ];
+}
