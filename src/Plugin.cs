@@ -52,6 +52,12 @@ namespace EvtaLix
         internal static ConfigEntry<KeyCode> MoleKey;
         internal static ConfigEntry<KeyCode> StarKey;
         internal static ConfigEntry<KeyCode> GrappleKey;
+        internal static ConfigEntry<KeyCode> BananaKey;
+        internal static ConfigEntry<KeyCode> KameKey;
+        internal static ConfigEntry<KeyCode> GravityGunKey;
+        internal static ConfigEntry<KeyCode> PoseidonKey;
+        internal static ConfigEntry<KeyCode> SusanKey;
+        internal static ConfigEntry<KeyCode> MechKey;
 
         /// <summary>
         /// The null checks make every visual read as on if it is queried before Awake has bound the
@@ -124,6 +130,16 @@ namespace EvtaLix
                 "Launches the grapple hand (Grapple Arm card). Middle mouse by default - same as Mjolnir/Turret Buddy/Flick.");
             MjolnirKey = Config.Bind("Controls", "Mjolnir key", KeyCode.Mouse2,
                 "Throws Mjolnir, press again to teleport to it. Mouse2 = middle mouse / scroll-wheel click.");
+            BananaKey = Config.Bind("Controls", "Banana Bomb key", KeyCode.R, "Lobs the banana, press again to split it (Banana Bomb card). Same as Tinker Bell by default.");
+            KameKey = Config.Bind("Controls", "Kamehameha key", KeyCode.C, "Charges and fires the Kamehameha beam (Kamehameha card).");
+            GravityGunKey = Config.Bind("Controls", "Gravity Gun key", KeyCode.Mouse2,
+                "Picks up the enemy or object under your cursor, press again to throw it (Gravity Gun card). Middle mouse by default - same as Mjolnir/Turret Buddy/Flick.");
+            PoseidonKey = Config.Bind("Controls", "Poseidon key", KeyCode.X,
+                "Dumps water on the nearest enemy (Poseidon card). Same as Creamy by default - change one if you have both.");
+            SusanKey = Config.Bind("Controls", "Susan Storm key", KeyCode.E,
+                "Creates a platform under your feet (Susan Storm card). Same as Seraph/Magikarp by default - change one if you have more than one.");
+            MechKey = Config.Bind("Controls", "Mecha Suit key", KeyCode.G,
+                "Climbs into the mech suit (Mecha Suit card).");
             // The description gives the range as 0 (off) to 1 (full). The same entry is edited
             // from the in-game settings menu.
             SoundVolume = Config.Bind("Audio", "Sound volume", 0.6f,
@@ -184,6 +200,10 @@ namespace EvtaLix
             Menace.Register();
             PickSounds.Register();
             CardShark.Register();
+            Zombie.Register();
+            NecroGraves.Ensure();
+            Hallucinations.Register();
+            Snowball.Register();
 
             // This must come before the summon cards below, because their build callbacks add each
             // built card to this list.
@@ -302,10 +322,6 @@ namespace EvtaLix
             CustomCard.BuildCard<MoleCard>();
             CustomCard.BuildCard<SuperStarCard>();
             CustomCard.BuildCard<BreacherCard>();
-            CustomCard.BuildCard<GiveItToMeCard>();
-            CustomCard.BuildCard<AceCard>();
-            CustomCard.BuildCard<FunSizeCard>();
-            CustomCard.BuildCard<CountDownCard>();
             CustomCard.BuildCard<GarlicRoundsCard>();
             CustomCard.BuildCard<DividendCard>();
             CustomCard.BuildCard<SecondWindCard>();
@@ -321,7 +337,6 @@ namespace EvtaLix
             CustomCard.BuildCard<SixthSenseCard>();
             CustomCard.BuildCard<PhoenixWingsCard>();
             CustomCard.BuildCard<FiringSquadCard>();
-            CustomCard.BuildCard<BlurpBlurpCard>();
             CustomCard.BuildCard<RailgunCard>();
             CustomCard.BuildCard<IronWallCard>();
             CustomCard.BuildCard<ShockAbsorberCard>();
@@ -365,7 +380,7 @@ namespace EvtaLix
             CustomCard.BuildCard<ShootingGalleryCard>();
             CustomCard.BuildCard<ActiveReloadCard>();
             CustomCard.BuildCard<SummonsCard>();
-            // The callback receives the built CardInfo. Only these twelve cards join the
+            // The callback receives the built CardInfo. Only these sixteen cards join the
             // summonable list. SummonsCard and PoltergeistCard are built without it.
             CustomCard.BuildCard<SummonDragonCard>(card => SummonList.Add(card));
             CustomCard.BuildCard<SummonFairyCard>(card => SummonList.Add(card));
@@ -379,6 +394,10 @@ namespace EvtaLix
             CustomCard.BuildCard<SummonRavenCard>(card => SummonList.Add(card));
             CustomCard.BuildCard<SummonTerraprismaCard>(card => SummonList.Add(card));
             CustomCard.BuildCard<SummonMirrorCard>(card => SummonList.Add(card));
+            CustomCard.BuildCard<SummonCatCard>(card => SummonList.Add(card));
+            CustomCard.BuildCard<SummonChickenCard>(card => SummonList.Add(card));
+            CustomCard.BuildCard<SummonGhostCard>(card => SummonList.Add(card));
+            CustomCard.BuildCard<SummonUfoCard>(card => SummonList.Add(card));
             CustomCard.BuildCard<PoltergeistCard>();
 
             CustomCard.BuildCard<BoomerangRoundsCard>();
@@ -387,6 +406,61 @@ namespace EvtaLix
             CustomCard.BuildCard<NokiaCard>();
             CustomCard.BuildCard<EmotionalDamageCard>();
             CustomCard.BuildCard<GottaGoFastCard>();
+
+            CustomCard.BuildCard<CtrlZCard>();
+            CustomCard.BuildCard<NotTheBeesCard>();
+            CustomCard.BuildCard<FallingPianoCard>();
+            CustomCard.BuildCard<KarenCard>();
+            CustomCard.BuildCard<SnackRunCard>();
+            CustomCard.BuildCard<ZombieCard>();
+            CustomCard.BuildCard<ClamSlamCard>();
+            CustomCard.BuildCard<SplitDecisionCard>();
+            CustomCard.BuildCard<TripleThreatCard>();
+            CustomCard.BuildCard<SnakeShotCard>();
+            CustomCard.BuildCard<BullseyeCard>();
+            CustomCard.BuildCard<HallucinationsCard>();
+            CustomCard.BuildCard<ShadowRoundsCard>();
+            CustomCard.BuildCard<MamasBoyCard>();
+            CustomCard.BuildCard<CatchEmAllCard>();
+            CustomCard.BuildCard<PufferfishCard>();
+            CustomCard.BuildCard<RaccoonCard>();
+            CustomCard.BuildCard<PrestigeCard>();
+            CustomCard.BuildCard<KamehamehaCard>();
+            CustomCard.BuildCard<HellgateCard>();
+            CustomCard.BuildCard<SnowballCard>();
+            CustomCard.BuildCard<JuggernogCard>();
+            CustomCard.BuildCard<StaminUpCard>();
+            CustomCard.BuildCard<SpeedColaCard>();
+            CustomCard.BuildCard<MuleKickCard>();
+            CustomCard.BuildCard<PushPullThrusterCard>();
+            CustomCard.BuildCard<SlinkyCard>();
+            CustomCard.BuildCard<PaperAirplaneCard>();
+            CustomCard.BuildCard<NecromancerCard>();
+            CustomCard.BuildCard<DialUpCard>();
+            CustomCard.BuildCard<CorkscrewRoundsCard>();
+            CustomCard.BuildCard<OrbitRoundsCard>();
+            CustomCard.BuildCard<ElevatorRoundsCard>();
+            CustomCard.BuildCard<TetherCard>();
+            CustomCard.BuildCard<TurretBuddyCard>();
+            CustomCard.BuildCard<BookOfMonstersCard>();
+            CustomCard.BuildCard<BananaBombCard>();
+            CustomCard.BuildCard<BayMosquitoCard>();
+            CustomCard.BuildCard<BigMamaCard>();
+            CustomCard.BuildCard<BulletHellDiaryCard>();
+            CustomCard.BuildCard<GravityGunCard>();
+            CustomCard.BuildCard<HighFiveCard>();
+            CustomCard.BuildCard<MechaSuitCard>();
+            CustomCard.BuildCard<MimicCard>();
+            CustomCard.BuildCard<MoonwalkCard>();
+            CustomCard.BuildCard<OrganDonorCard>();
+            CustomCard.BuildCard<ParaplegicCard>();
+            CustomCard.BuildCard<PetrificusTotalusCard>();
+            CustomCard.BuildCard<PlotArmorCard>();
+            CustomCard.BuildCard<PoseidonCard>();
+            CustomCard.BuildCard<ShadowStepCard>();
+            CustomCard.BuildCard<StaticShockCard>();
+            CustomCard.BuildCard<SusanStormCard>();
+            CustomCard.BuildCard<THCLacedBulletsCard>();
         }
     }
 }

@@ -12,7 +12,8 @@ namespace EvtaLix.Cards
     internal static class CardGifts
     {
         // give `count` extra random cards to `player`, chosen from cards `allowed` (and not "NoRandom"-category ones)
-        public static void Give(Player player, int count, Func<CardInfo, bool> allowed)
+        // `source` only labels the caller; `onGiven` is told each card given.
+        public static void Give(Player player, int count, Func<CardInfo, bool> allowed, string source = null, Action<CardInfo> onGiven = null)
         {
             // Clients return at once; only the host or an offline game rolls the random cards,
             // which keeps every player's gifts identical.
@@ -40,6 +41,7 @@ namespace EvtaLix.Cards
 
                     ModdingUtils.Utils.Cards.instance.AddCardToPlayer(player, card, false, "", 0f, 0f, true);
                     ModdingUtils.Utils.CardBarUtils.instance.ShowAtEndOfPhase(player, card);
+                    onGiven?.Invoke(card);
                 }
             });
         }

@@ -30,7 +30,7 @@ namespace EvtaLix.Core
             owners.Remove(holder);
         }
 
-        public static bool Immune(Player p)
+        public static bool Immune(this Player p)
         {
             if (p == null || holders.Count == 0) return false;
             for (int i = 0; i < holders.Count; i++)
@@ -55,7 +55,7 @@ namespace EvtaLix.Core
         public static void Deflect(Player p) { }
 
         // Returns true if this damage event should be cancelled.
-        public static bool Blocks(Player p)
+        public static bool Blocks(this Player p)
         {
             if (!Immune(p)) return false;
             Deflect(p);

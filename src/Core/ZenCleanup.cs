@@ -66,4 +66,7 @@ namespace EvtaLix.Core
             }
         }
     }
+
+    // Marker: objects under ZenSprites.Root that carry it survive the sweep above.
+    public interface IZenPersistent { }
 }

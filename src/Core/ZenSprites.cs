@@ -17,6 +17,8 @@ namespace EvtaLix.Core
         private static Sprite circle;
         private static Material lineMaterial;
         private static Transform root;
+        // Log prefix, written as "[EvtaLix]".
+        public const string Tag = "EvtaLix";
 
         /// <summary>Persistent parent so effect objects outlive the cards that spawned them.</summary>
         public static Transform Root
@@ -33,7 +35,7 @@ namespace EvtaLix.Core
 
         /// <summary>Loads a texture embedded in this plugin. 'worldWidth' is how many Unity units wide the sprite
         /// spans; lower it to render the art smaller.</summary>
-        public static Sprite Load(string fileName, float worldWidth)
+        public static Sprite Load(string fileName, float worldWidth = 1f)
         {
             string key = fileName + "@" + worldWidth;
             // A destroyed Unity sprite compares equal to null, so a stale cache entry is rebuilt

@@ -16,21 +16,21 @@ namespace EvtaLix.Core
         /// </summary>
         public static int GroundMask => LayerMask.GetMask("Default", "IgnorePlayer");
 
-        public static Player GetPlayer(int playerId)
+        public static Player GetPlayer(this int playerId)
         {
             return PlayerManager.instance.players.FirstOrDefault(p => p != null && p.playerID == playerId);
         }
 
-        public static bool IsMine(Player player)
+        public static bool IsMine(this Player player)
         {
             // In offline mode every player counts as local. Online, only the owner of the player's
             // photon view does.
             return player != null && (PhotonNetwork.OfflineMode || player.data.view.IsMine);
         }
 
-        public static bool IsActive(Player player)
+        public static bool IsActive(this Player player)
         {
-            return player != null && Utils.PlayerStatus.PlayerAliveAndSimulated(player);
+            return player != null && PlayerStatus.PlayerAliveAndSimulated(player);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace EvtaLix.Core
         /// are compared squared, so range 5 admits squared distances up to 25. The result is empty
         /// when nobody qualifies.
         /// </summary>
-        public static List<Player> Enemies(Player owner, Vector2 from, float range, bool needSight)
+        public static List<Player> Enemies(this Player owner, Vector2 from, float range = 99999f, bool checkLos = false)
         {
             var result = new List<Player>(4);
             var dists = enemyDists;
@@ -59,7 +59,7 @@ namespace EvtaLix.Core
                 if (d > range2) continue;
                 // The sight test runs after the range test, so it is only paid for players already
                 // in range.
-                if (needSight && !PlayerManager.instance.CanSeePlayer(from, e).canSee) continue;
+                if (checkLos && !PlayerManager.instance.CanSeePlayer(from, e).canSee) continue;
 
                 int index = result.Count;
                 while (index > 0 && dists[index - 1] > d) index--;
@@ -69,9 +69,9 @@ namespace EvtaLix.Core
             return result;
         }
 
-        public static List<Player> Targets(Player owner, Vector2 from, float range, bool needSight)
+        public static List<Player> Targets(Player owner, Vector2 from, float range = 99999f, bool checkLos = false)
         {
-            return Enemies(owner, from, range, needSight);
+            return Enemies(owner, from, range, checkLos);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace EvtaLix.Core
             return true;
         }
 
-        public static bool Shove(Player victim, Vector2 velocity)
+        public static bool Shove(this Player victim, Vector2 velocity)
         {
             if (victim == null) return false;
             SetVelocity(victim, velocity);
@@ -185,7 +185,7 @@ namespace EvtaLix.Core
         /// <summary>
         /// Base 55 times both multipliers. For example, damage 0.8 with multiplier 1 gives 44.
         /// </summary>
-        public static float BulletDamage(Player p)
+        public static float BulletDamage(this Player p)
         {
             Gun gun = p.data.weaponHandler.gun;
             return 55f * gun.damage * gun.bulletDamageMultiplier;
@@ -207,7 +207,7 @@ namespace EvtaLix.Core
         /// <summary>
         /// Scale is floored at 0.6. Scale 1 gives 0.9; scale 0.3 gives 0.54.
         /// </summary>
-        public static float HitRadius(Player p)
+        public static float HitRadius(this Player p)
         {
             return 0.9f * Mathf.Max(0.6f, p.transform.localScale.x);
         }
@@ -216,7 +216,7 @@ namespace EvtaLix.Core
         /// Uses the cursor only when it agrees with the aim. Otherwise it returns a point 10 units
         /// along the aim direction.
         /// </summary>
-        public static Vector2 AimPoint(Player player)
+        public static Vector2 AimPoint(this Player player)
         {
             Vector2 origin = player.transform.position;
             if (TryMouseWorld(player, out Vector2 mouseWorld))
@@ -227,7 +227,7 @@ namespace EvtaLix.Core
             return origin + AimDirection(player) * 10f;
         }
 
-        public static Vector2 AimDirection(Player player)
+        public static Vector2 AimDirection(this Player player)
         {
             Vector2 dir = player.data.aimDirection;
             // Aim shorter than 0.1 units (0.01 squared) falls back to right, so the result is
@@ -240,7 +240,7 @@ namespace EvtaLix.Core
             return dir;
         }
 
-        public static bool UsesMouse(Player player)
+        public static bool UsesMouse(this Player player)
         {
             return TryMouseWorld(player, out _);
         }
@@ -344,24 +344,24 @@ namespace EvtaLix.Core
         /// Velocity is a private field reached by name through Traverse. The read and write are two
         /// separate steps.
         /// </summary>
-        public static void AddVelocity(Player player, Vector2 velocity)
+        public static void AddVelocity(this Player player, Vector2 velocity)
         {
             var t = Traverse.Create(player.data.playerVel).Field("velocity");
             t.SetValue(t.GetValue<Vector2>() + velocity);
         }
 
-        public static Vector2 GetVelocity(Player player)
+        public static Vector2 GetVelocity(this Player player)
         {
             return Traverse.Create(player.data.playerVel).Field("velocity")
                 .GetValue<Vector2>();
         }
 
-        public static void SetVelocity(Player player, Vector2 velocity)
+        public static void SetVelocity(this Player player, Vector2 velocity)
         {
             Traverse.Create(player.data.playerVel).Field("velocity").SetValue(velocity);
         }
 
-        public static void Teleport(Player player, Vector2 position)
+        public static void Teleport(this Player player, Vector2 position)
         {
             PlayerCollision col = player.GetComponentInParent<PlayerCollision>();
             // Walls are ignored for 2 frames so that colliders at the destination do not push the
@@ -380,7 +380,7 @@ namespace EvtaLix.Core
             return hit.collider != null ? hit.point : from;
         }
 
-        public static void Damage(Player attacker, Player victim, float amount, Vector2 direction)
+        public static void Damage(this Player attacker, Player victim, float amount, Vector2 direction)
         {
             // A zero direction would normalize to zero and scale the damage vector to nothing, so
             // up is used instead.
@@ -419,7 +419,7 @@ namespace EvtaLix.Core
             victim.data.stats.RPCA_AddSlow(amount, false);
         }
 
-        public static T GetEffect<T>(Player player) where T : Component
+        public static T GetEffect<T>(this Player player) where T : Component
         {
             // A null player returns null. Children are searched, so effects on child objects are
             // found.

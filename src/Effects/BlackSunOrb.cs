@@ -85,7 +85,7 @@ namespace EvtaLix.Effects
             // Ramps over 0.4s at each end: 0.2s gives 0.5, 3s gives 1, 5.8s gives 0.5.
             float fade = Mathf.Clamp01(this.age / 0.4f) * Mathf.Clamp01((Life - this.age) / 0.4f);
             Vector2 pos = this.transform.position;
-            Player target = B58.ClosestEnemy(this.owner, pos);
+            Player target = Placement.ClosestEnemy(this.owner, pos);
             // With fade above 0.9, hunting runs from about 0.36s to 5.64s.
             if (target != null && fade > 0.9f) // doesn't hunt while fading
             {

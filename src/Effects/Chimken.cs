@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnboundLib;
+using UnboundLib.Networking;
 using EvtaLix.Core;
 
 namespace EvtaLix.Effects

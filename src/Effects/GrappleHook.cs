@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnboundLib;
+using UnboundLib.Networking;
 using UnityEngine;
 using EvtaLix.Core;
 

@@ -54,7 +54,7 @@ namespace EvtaLix.Effects
             }
             Vector3 anchor = owner.transform.position + Vector3.up * 3.15f;
             Component gnome = ZenSprites.MakeSprite(
-                "Zen_Goose", ZenSprites.Load("Spr_Goose.png", GooseSize), anchor, Color.white, plane: 16);
+                "Zen_Goose", ZenSprites.Load("Spr_Goose.png", GooseSize), anchor, Color.white, order: 16);
             gnome.gameObject.AddComponent<GnomePop>();
             ZenFx.Burst(owner.transform.position, new Color(1f, 0.55f, 0.1f, 0.55f), 0.5f, 14f, 0.35f);
             ZenFx.Burst(owner.transform.position, new Color(1f, 1f, 1f, 0.4f), 0.3f, 9.8f, DamageFactor);

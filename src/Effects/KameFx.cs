@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnboundLib;
+using UnboundLib.Networking;
 using EvtaLix.Core;
 
 namespace EvtaLix.Effects

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using HarmonyLib;
 using UnboundLib;
+using UnboundLib.Networking;
 using UnityEngine;
 using EvtaLix.Core;
 
@@ -390,6 +391,9 @@ namespace EvtaLix.Effects
             Destroy(this);
         }
     }
+
+    // Marker on a BulletMod whose bullet flies the crosshair line, so the sight is drawn straight.
+    public interface IStraightShot { }
 
     // A gravity-free bullet snapped onto the crosshair line, flying along the aim.
     public class StraightRound : BulletMod, IStraightShot

@@ -124,7 +124,7 @@ public class Magikarp : KeyAbility
         {
             Destroy(m.fish.gameObject);
         }
-        SpriteRenderer sr = ZenSprites.MakeSprite("Zen_Fish", ZenSprites.Load("Spr_Fish.png", 1.7f), new Vector2(x, y), Color.white, layer: 15);
+        SpriteRenderer sr = ZenSprites.MakeSprite("Zen_Fish", ZenSprites.Load("Spr_Fish.png", 1.7f), new Vector2(x, y), Color.white, order: 15);
         m.fish = sr.gameObject.AddComponent<FishFlop>();
         m.fish.Init(owner, m, new Vector2(vx, vy), seed);
     }
@@ -335,11 +335,11 @@ public class SerpentFx : MonoBehaviour
         flash.transform.SetParent(transform, true);
         flash.flipX = !right;
 
-        body = ZenSprites.MakeSprite("Zen_SerpentBody", B29.LoadPivot("Spr_SerpentBody.png", BodyW, new Vector2(0.5f, 0f)), baseAt, Color.white, layer: 13);
+        body = ZenSprites.MakeSprite("Zen_SerpentBody", B29.LoadPivot("Spr_SerpentBody.png", BodyW, new Vector2(0.5f, 0f)), baseAt, Color.white, order: 13);
         body.transform.SetParent(transform, true);
         body.flipX = !right;
         body.enabled = false;
-        head = ZenSprites.MakeSprite("Zen_SerpentHead", B29.LoadPivot("Spr_SerpentHead.png", HeadW, new Vector2(0.09375f, 0.46086955f)), baseAt, Color.white, layer: 14);
+        head = ZenSprites.MakeSprite("Zen_SerpentHead", B29.LoadPivot("Spr_SerpentHead.png", HeadW, new Vector2(0.09375f, 0.46086955f)), baseAt, Color.white, order: 14);
         head.transform.SetParent(transform, true);
         head.enabled = false;
 

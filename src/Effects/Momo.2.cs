@@ -314,7 +314,7 @@ namespace EvtaLix.Effects
             vel = Vector2.zero;
             sr.sprite = Frame("Spr_MomoHold.png");
             transform.rotation = Quaternion.identity; // holding it dead straight
-            ZenFx.Burst(SpritePos + Vector2.up * 2.4f * sz * 0.5f, new Color(1f, 1f, 1f, 0.6f), life: 0.3f, size: 2.4f, scaleOverLife: 0.2f);
+            ZenFx.Burst(SpritePos + Vector2.up * 2.4f * sz * 0.5f, new Color(1f, 1f, 1f, 0.6f), life: 0.3f, startSize: 2.4f, endSize: 2.4f * 0.2f);
         }
 
         private void HoldUpdate()

@@ -66,7 +66,7 @@ namespace EvtaLix.Effects
             // The extra 10 upward is added on top of the knockback so the victim always gets some
             // lift.
             ZenUtil.AddVelocity(victim, dir * Knock + Vector2.up * 10f);
-            ZenFx.Burst(victim.transform.position, new Color(0.6f, 0.8f, 1f, 0.8f), life: 0.3f, size: 1.6f, scaleOverLife: 0.2f);
+            ZenFx.Burst(victim.transform.position, new Color(0.6f, 0.8f, 1f, 0.8f), life: 0.3f, startSize: 1.6f, endSize: 1.6f * 0.2f);
         }
 
         internal static void Smack(Player victim, Vector2 dir)

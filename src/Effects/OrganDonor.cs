@@ -50,7 +50,7 @@ namespace EvtaLix.Effects
                 this.sparkle = 0.25f;
                 ZenFx.Puff(
                     this.mate.transform.position + Vector3.up * 0.5f,
-                    new Color(0.4f, 1f, 0.5f), 2, 2f, upVel: 0.15f, alpha: 0.6f);
+                    new Color(0.4f, 1f, 0.5f, 0.6f), 2, 2f);
             }
         }
     }

@@ -188,7 +188,7 @@ namespace EvtaLix.Effects
                 if (left <= 0f)
                 {
                     // rad example: scale 1 gives 0.8; scale 0.3 is clamped to 0.6, giving 0.48.
-                    if (B58.Solid(pos, rad))
+                    if (Placement.Solid(pos, rad))
                     {
                         grace = Grace; // stopped INSIDE a wall: keep ghosting until we're out
                         return;
@@ -201,7 +201,7 @@ namespace EvtaLix.Effects
                 grace -= dt;
                 // Grace ends on the first clear frame or after 0.75s, whichever comes first.
                 // Finish handles a position that is still blocked.
-                if (!B58.Solid(pos, rad) || grace <= 0f)
+                if (!Placement.Solid(pos, rad) || grace <= 0f)
                 {
                     this.Finish(pos, rad);
                 }
@@ -235,11 +235,11 @@ namespace EvtaLix.Effects
 
         private void Finish(Vector2 at, float r)
         {
-            if (B58.Solid(at, r)) // still inside a wall: step to an open pocket
+            if (Placement.Solid(at, r)) // still inside a wall: step to an open pocket
             {
                 // The position is fixed before the end is sent, so the move comes before the
                 // request that restores collision.
-                player.Teleport(B58.OpenNear(at, r));
+                player.Teleport(Placement.OpenNear(at, r));
             }
             NetworkingManager.RPC(typeof(PhaseWalk), nameof(RPCA_End), player.playerID);
         }

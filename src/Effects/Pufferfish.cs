@@ -19,6 +19,8 @@ namespace EvtaLix.Effects
         private Player player;
         private bool puffed;
         private float until = -1f;
+        // Time from which the thorns (PufferfishThornsPatch) may fire again.
+        internal float ready;
 
         private void Start()
         {

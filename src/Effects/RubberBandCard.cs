@@ -29,8 +29,8 @@ namespace EvtaLix.Effects
             if (p == null || !EvtaLix.Core.ZenUtil.IsActive(p)) return;
             // The anchor is stored before the curse starts, because Begin reads it from here.
             anchor[victimId] = p.transform.position;
-            EvtaLix.Core.Tricks.Start("RubberBand", victimId, Duration, Lockout);
-            EvtaLix.Core.Curse.Give<RubberBanded>(p, Duration);
+            Tricks.Start("RubberBand", victimId, Duration, Lockout);
+            Curse.Give<RubberBanded>(p, Duration);
         }
     }
 
@@ -70,7 +70,7 @@ namespace EvtaLix.Effects
             ZenFx.Burst(at, new Color(RubberBand.Col.r, RubberBand.Col.g, RubberBand.Col.b, 0.5f), 0.3f, 1.8f, 0.2f);
         }
 
-        protected override void Finish() { if (p != null) EvtaLix.Core.Tricks.End("RubberBand", p.playerID); }
+        protected override void Finish() { if (p != null) Tricks.End("RubberBand", p.playerID); }
 
         protected override void Tick()
         {
@@ -98,7 +98,7 @@ namespace EvtaLix.Effects
                 // Only the owner launches, with strength dist / 0.16 capped at 90, e.g. 8 units
                 // gives 50. Under 1 unit there is no launch.
                 if (Mine && dist > 1f)
-                    EvtaLix.Core.ZenLaunch.Launch(p, at - now, Mathf.Min(RubberBand.MaxSnap, dist / 0.16f), 0.18f, false, true);
+                    ZenLaunch.Launch(p, at - now, Mathf.Min(RubberBand.MaxSnap, dist / 0.16f), 0.18f, false, true);
             }
         }
 

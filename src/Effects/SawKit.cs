@@ -295,7 +295,7 @@ namespace EvtaLix.Effects
             if (a.sqrMagnitude < 0.01f) a = Vector2.up;
             // The push is tilted upward before normalising: a push of (1, 0) becomes (1, 0.4) /
             // 1.08, about (0.93, 0.37).
-            ZenLaunch.Launch(v, (a.normalized + Vector2.up * 0.4f).normalized, 30f, 0.15f, false, strong: true);
+            ZenLaunch.Launch(v, (a.normalized + Vector2.up * 0.4f).normalized, 30f, 0.15f, false);
         }
 
 
@@ -489,8 +489,8 @@ namespace EvtaLix.Effects
             switch (track)
             {
                 case 0: SlugSlow.Give(v, SlowTime, new Color(0.45f, 0.75f, 1f, 1f)); break;
-                case 1: ZenLaunch.Launch(v, (d.normalized + Vector2.up * 0.2f).normalized, KnockSpeed, 0.25f, false, strong: true); break;
-                case 2: ZenLaunch.Launch(v, Vector2.up, BounceSpeed, 0.22f, false, strong: true); break;
+                case 1: ZenLaunch.Launch(v, (d.normalized + Vector2.up * 0.2f).normalized, KnockSpeed, 0.25f, false); break;
+                case 2: ZenLaunch.Launch(v, Vector2.up, BounceSpeed, 0.22f, false); break;
                 case 3: if (v.data.stunHandler != null) v.data.stunHandler.AddStun(StunTime); SpellAura.Give(v, SpellAura.Style.Stars, 1f, new Color(1f, 0.9f, 0.4f, 1f)); break;
             }
             ZenFx.Burst(v.transform.position, TrackColor(track), 0.3f, 1.6f, 0.25f);
@@ -538,7 +538,7 @@ namespace EvtaLix.Effects
                 // moving either, it goes straight up.
                 var dir = d.sqrMagnitude > 0.01f ? d.normalized : -ZenUtil.GetVelocity(p).normalized;
                 if (dir.sqrMagnitude < 0.01f) dir = Vector2.up;
-                ZenLaunch.Launch(p, (dir + Vector2.up * 0.15f).normalized, speed, FlingTime, false, strong: true);
+                ZenLaunch.Launch(p, (dir + Vector2.up * 0.15f).normalized, speed, FlingTime, false);
                 NetworkingManager.RPC(typeof(Repel), nameof(RPCA_Fx), pp.x, pp.y);
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using HarmonyLib;
 using ModdingUtils.RoundsEffects;
 using UnityEngine;
 using EvtaLix.Core;

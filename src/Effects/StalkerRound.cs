@@ -2,6 +2,7 @@ using System.Linq;
 using Photon.Pun;
 using UnityEngine;
 using UnboundLib;
+using UnboundLib.Networking;
 using EvtaLix.Core;
 
 namespace EvtaLix.Effects

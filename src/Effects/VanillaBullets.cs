@@ -75,7 +75,7 @@ namespace EvtaLix.Effects
             int cur = player.data.stats.remainingRespawns;
             // Only the owning client detects the drop; the RPC applies the penalty on every
             // client.
-            if (lastRespawns >= 0 && cur < lastRespawns) UnboundLib.NetworkingManager.RPC(typeof(QuickRevive), nameof(RPCA_Revived), player.playerID);
+            if (lastRespawns >= 0 && cur < lastRespawns) UnboundLib.Networking.NetworkingManager.RPC(typeof(QuickRevive), nameof(RPCA_Revived), player.playerID);
             lastRespawns = cur;
         }
 

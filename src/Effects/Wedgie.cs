@@ -125,10 +125,10 @@ namespace EvtaLix.Effects
                 // Waist sits 0.35 of the hit radius below the head centre.
                 undies.transform.position = waist; // The laundry is always exactly at the waist. No floating away.
 
-                if (age < HandDrop)
+                if (age < Wedgie.HandDrop)
                 {
                     // The hand firmly clamps onto their head (swooping in first)
-                    float k = age / HandDrop;
+                    float k = age / Wedgie.HandDrop;
                     // k² eases in: halfway through the drop (k = 0.5) the hand has covered only a
                     // quarter of the 14-unit fall.
                     hand.transform.position = Vector2.Lerp(head + Vector2.up * 14f,
@@ -138,11 +138,11 @@ namespace EvtaLix.Effects
                     ZenUtil.Teleport(victim, new Vector2(lockX, head.y));
                     return; // Feet are still firmly planted on the ground for now
                 }
-                float t = age - HandDrop; // Time to be pulled upward
+                float t = age - Wedgie.HandDrop; // Time to be pulled upward
                 // Snap returns straight away; the fade branch starts next frame.
-                if (t >= PullTime) { Snap(); return; }
+                if (t >= Wedgie.PullTime) { Snap(); return; }
 
-                float move = PullSpeed * Time.deltaTime;
+                float move = Wedgie.PullSpeed * Time.deltaTime;
                 // Casting from the head centre by radius plus this frame's step (+0.05) stops the
                 // climb under a ceiling instead of pushing the victim into it.
                 bool blocked = Physics2D.Raycast(head, Vector2.up, r + move + 0.05f,
@@ -153,7 +153,7 @@ namespace EvtaLix.Effects
                 ZenUtil.Teleport(victim, new Vector2(lockX + wob, y));
 
                 // Taffy stretching pulls
-                stretch = Mathf.Lerp(0f, 3.2f, t / PullTime);
+                stretch = Mathf.Lerp(0f, 3.2f, t / Wedgie.PullTime);
 
                 // Hand remains above their head
                 Vector2 c = new Vector2(lockX, y);
@@ -183,7 +183,7 @@ namespace EvtaLix.Effects
                 stripe.SetPosition(0, undieAnchor); stripe.SetPosition(1, handAnchor);
 
                 // Band tightens and thins under tension
-                float width = Mathf.Lerp(0.42f, 0.16f, t / PullTime);
+                float width = Mathf.Lerp(0.42f, 0.16f, t / Wedgie.PullTime);
                 band.startWidth = width; band.endWidth = width * 0.7f;
                 stripe.startWidth = width * 0.3f; stripe.endWidth = width * 0.2f;
             }

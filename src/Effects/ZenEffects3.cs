@@ -195,7 +195,7 @@ namespace EvtaLix.Effects
                 if (victim == null) continue;
                 ZenFx.Burst(victim.transform.position, new Color(1f, 0.85f, 0.5f, 0.8f), 0.3f, 2.2f, 0.18f);
                 // Adds an upward bias of 0.35 to the facing direction.
-                ZenLaunch.Launch(victim, dir + Vector2.up * 0.35f, PunchLaunch, 0.25f, ignoreObstacles: true);
+                ZenLaunch.Launch(victim, dir + Vector2.up * 0.35f, PunchLaunch, 0.25f);
             }
             ZenAudio.Play("Sfx_Clank.wav", 0.2f, 0.6f);
         }
