@@ -22,7 +22,7 @@ public class CardInfoStat
 
 public class CardThemeColor
 {
-    public enum CardThemeColorType { DestructiveRed, FirepowerYellow, DefensiveBlue, TechWhite, EvilPurple, PoisonGreen, NatureBrown, ColdBlue, MagicPink }
+    public enum CardThemeColorType { DestructiveRed, FirepowerYellow, DefensiveBlue, TechWhite, EvilPurple, PoisonGreen, NatureBrown, ColdBlue, MagicPink, DefensiveWhite }
     public CardThemeColorType themeType;
     public Color bgColor;
     public Color targetColor;

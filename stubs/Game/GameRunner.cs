@@ -179,14 +179,23 @@ public static class GameRunner
         holding.holdable = holdable;
         data.weaponHandler.gun = gun;
         holding.handPos = Child(go, "HandPos").AddComponent<HandPos>();
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < 4; i++)
         {
-            GameObject leg = Child(go, "Leg" + i);
-            LegRenderer lr = leg.AddComponent<LegRenderer>();
-            lr.start = Child(leg, "Start").transform; lr.mid = Child(leg, "Mid").transform; lr.end = Child(leg, "End").transform;
-            lr.end.localPosition = new Vector3(i == 0 ? -0.3f : 0.3f, -1f, 0f);
-            GameObject arm = Child(go, "Arm" + i);
-            arm.AddComponent<IKArmMove>().target = Child(arm, "Target").transform;
+            bool arm = i >= 2;
+            float side = i % 2 == 0 ? -0.3f : 0.3f;
+            GameObject limb = Child(go, (arm ? "Arm" : "Leg") + i % 2);
+            LegRenderer lr = limb.AddComponent<LegRenderer>();
+            lr.start = Child(limb, "Start").transform; lr.mid = Child(limb, "Mid").transform; lr.end = Child(limb, "End").transform;
+            lr.end.localPosition = arm ? new Vector3(side * 2f, 0.2f, 0f) : new Vector3(side, -1f, 0f);
+            lr.mid.localPosition = lr.end.localPosition * 0.5f;
+            for (int d = 0; d < 3; d++)
+            {
+                GameObject dot = Child(limb, "Segment" + d);
+                dot.transform.localPosition = lr.end.localPosition * (d / 2f);
+                dot.AddComponent<SpriteRenderer>();
+                lr.AddSegment(dot.transform);
+            }
+            if (arm) limb.AddComponent<IKArmMove>().target = lr.end;
         }
         var border = new GameObject("OutOfBoundsHandler_" + id);
         border.AddComponent<OutOfBoundsHandler>().Init(data);

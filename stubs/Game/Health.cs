@@ -347,7 +347,9 @@ public class Block : MonoBehaviour
         blockedThisFrame = false;
         counter += Time.deltaTime;
         sinceBlock += Time.deltaTime;
-        if (data != null && !data.dead && data.input != null && data.input.shieldWasPressed) TryBlock();
+        if (data == null || data.dead || data.input == null || !data.input.shieldWasPressed) return;
+        if (data.stunHandler != null && data.stunHandler.isStunned || data.silenceHandler != null && data.silenceHandler.isSilenced) return;
+        TryBlock();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

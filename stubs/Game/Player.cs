@@ -404,10 +404,13 @@ public class Holding : MonoBehaviour
 
 public class HandPos : MonoBehaviour { }
 
+// A leg or arm drawn as a chain of dots from start through mid to end.
 public class LegRenderer : MonoBehaviour
 {
     public Transform start, mid, end;
-    private int segments = 10;
+    private List<Transform> segments = new List<Transform>();
+
+    public void AddSegment(Transform t) { segments.Add(t); }
 }
 
 public class IKArmMove : MonoBehaviour

@@ -1,6 +1,7 @@
 // Stand-in for UnboundLib's extension methods that the plugin calls.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Photon.Pun;
@@ -29,14 +30,32 @@ namespace UnboundLib
             action();
         }
 
-        // Runs the [UnboundRPC] method on every client (here: only this one) and waits for their answers (none offline).
+        // Actors still to answer a SyncMethod call, by (object, method).
+        private static readonly Dictionary<(MonoBehaviour, string), HashSet<int>> pending = new Dictionary<(MonoBehaviour, string), HashSet<int>>();
+
+        // Runs the [UnboundRPC] method on every client (offline: only here) and waits until the other actors
+        // (null: every other client, none offline) have answered through RemovePendingRequest.
         public static IEnumerator SyncMethod(this MonoBehaviour mb, string methodName, int[] actors, params object[] data)
         {
             const BindingFlags any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             var method = mb.GetType().GetMethods(any).FirstOrDefault(m => m.Name == methodName && m.GetCustomAttribute<UnboundRPC>() != null);
             if (method == null) throw new MissingMethodException(mb.GetType().FullName, methodName);
+            var waiting = new HashSet<int>(actors ?? new int[0]);
+            waiting.Remove(PhotonNetwork.LocalPlayer.ActorNumber);
+            pending[(mb, methodName)] = waiting;
             method.Invoke(method.IsStatic ? null : mb, NetworkingManager.Args(method, data ?? new object[] { null }));
-            return Enumerable.Empty<object>().GetEnumerator();
+            return WaitForAnswers((mb, methodName));
+        }
+
+        private static IEnumerator WaitForAnswers((MonoBehaviour, string) key)
+        {
+            while (pending.TryGetValue(key, out var set) && set.Count > 0) yield return null;
+            pending.Remove(key);
+        }
+
+        public static void RemovePendingRequest(this MonoBehaviour mb, int actor, string methodName)
+        {
+            if (pending.TryGetValue((mb, methodName), out var set)) set.Remove(actor);
         }
 
         // Adds a prefab that PhotonNetwork.Instantiate can make by name.

@@ -277,8 +277,8 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
-            if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsSerializable;
-            return t.IsSerializable && !t.IsAbstract && !t.IsInterface;
+            if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsDefined(typeof(SerializableAttribute), false);
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface;
         }
 
         static object Remap(object v, Dictionary<object, object> map, int depth)
@@ -297,7 +297,7 @@ namespace UnityEngine
                     return nl;
             }
             var t = v.GetType();
-            if (t.IsValueType || t == typeof(string) || t.Assembly == typeof(Object).Assembly || !t.IsSerializable || depth > 6 || t.Namespace?.StartsWith("System") == true) return v;
+            if (t.IsValueType || t == typeof(string) || t.Assembly == typeof(Object).Assembly || !t.IsDefined(typeof(SerializableAttribute), false) || depth > 6 || t.Namespace?.StartsWith("System") == true) return v;
             var copy = RuntimeHelpers.GetUninitializedObject(t);
             CopyFields(v, copy, t, map, depth + 1);
             return copy;

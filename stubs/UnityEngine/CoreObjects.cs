@@ -103,6 +103,8 @@ namespace UnityEngine
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (tr.par == null ? !asset : tr.par.go.activeInHierarchy);
         public bool CompareTag(string t) => tag == t;
+        // Scene objects belong to the one loaded scene; registered assets (prefabs) to none.
+        public SceneManagement.Scene scene => new SceneManagement.Scene(!tr.root.go.asset && !destroyed);
 
         public void SetActive(bool value)
         {
@@ -319,5 +321,18 @@ namespace UnityEngine
     {
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        readonly bool valid;
+        internal Scene(bool valid) { this.valid = valid; }
+        public bool IsValid() => valid;
+        public bool isLoaded => valid;
+        public string name => valid ? "Game" : null;
+        public int buildIndex => valid ? 0 : -1;
     }
 }
