@@ -11,6 +11,22 @@ namespace EvtaLix.Effects
         /// </summary>
         public const float RegenPerSecond = 0.2f;   // fraction of max health per second
         public const float Duration = 5f;
+
+        private Player player;
+        private void Start() { player = GetComponentInParent<Player>(); DeathWatch.OnDied += Donate; }
+        private void OnDestroy() { DeathWatch.OnDied -= Donate; }
+
+        // When the holder dies, every living teammate regenerates for Duration.
+        private void Donate(Player victim, Vector2 where, Player killer)
+        {
+            if (Retired || victim == null || victim != player) return;
+            foreach (Player mate in ZenUtil.Teammates(victim))
+            {
+                var go = new GameObject("Zen_DonorRegen");
+                go.transform.SetParent(ZenSprites.Root, false);
+                go.AddComponent<DonorRegen>().Init(mate, Duration);
+            }
+        }
     }
 
     /// <summary>

@@ -109,6 +109,7 @@ namespace EvtaLix.Effects
 
             // Owner-side: melee and stomp detection
             punchCd -= Time.deltaTime;
+            if (player.data.input != null && player.data.input.shootWasPressed) punchQueued.Add(id);
             // A queued press during punchCd is thrown away, not carried over.
             if (punchQueued.Remove(id) && punchCd <= 0f)
             {

@@ -221,8 +221,9 @@ public class CardChoice : MonoBehaviour
     {
         Player picker = Pickers().FirstOrDefault();
         var taken = new HashSet<CardInfo>(spawnedCards.Where(c => c != null).Select(c => c.GetComponent<CardInfo>().sourceCard));
+        // ModdingUtils' rules decide what the picker may be offered (hidden cards, one-of cards, validation functions).
         var pool = cards.Where(c => c != null && !taken.Contains(c)
-            && (c.allowMultiple || picker == null || !picker.data.currentCards.Any(h => h != null && h.cardName == c.cardName))).ToList();
+            && ModdingUtils.Utils.Cards.instance.PlayerIsAllowedCard(picker, c)).ToList();
         if (pool.Count == 0) return null;
         CardInfo pick = pool[UnityEngine.Random.Range(0, pool.Count)];
         GameObject card = Spawn(pick.gameObject, pos, rot);

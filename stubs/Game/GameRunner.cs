@@ -142,6 +142,7 @@ public static class GameRunner
         players.RemoveAll(p => p == null);
         int id = players.Count == 0 ? 0 : players.Max(p => p.playerID) + 1;
         var go = new GameObject("Player_" + id);
+        go.layer = LayerMask.NameToLayer("Player"); // not a ground layer: ground line-of-sight checks see past players
         go.transform.position = StartPosition(team, id);
         go.transform.localScale = Vector3.one * 1.2f;
         PhotonView view = go.AddComponent<PhotonView>();
@@ -243,6 +244,9 @@ public static class GameRunner
         Boot();
         GameManager.instance.isPlaying = true;
         Handler.roundWinners = new int[0];
+        // A new game starts with empty card bars.
+        foreach (CardBar bar in UnityEngine.Object.FindObjectsOfType<CardBar>())
+            foreach (CardBarButton square in bar.Buttons()) UnityEngine.Object.DestroyImmediate(square.gameObject);
         Trigger(GameModeHooks.HookGameStart);
     }
 

@@ -237,6 +237,8 @@ public class WeaponHandler : MonoBehaviour
 
     private void Update()
     {
+        // The character takes the polled aim after GeneralInput.Update and its patches have run.
+        if (data != null && data.input != null) data.aimDirection = data.input.aimDirection;
         if (data == null || data.dead || data.input == null || gun == null) return;
         if (data.stunHandler != null && data.stunHandler.isStunned) return;
         if (data.input.shootWasPressed || data.input.shootIsPressed && gun.sinceAttack >= gun.attackSpeed * gun.attackSpeedMultiplier) Attack();
@@ -349,7 +351,9 @@ public class ProjectileHit : MonoBehaviour
         if (victim != null && !victim.data.dead)
         {
             HealthHandler hh = victim.data.healthHandler;
-            hh.CallTakeDamage(dir * damage * dealDamageMultiplierr, hit.point, ownWeapon, ownPlayer, true);
+            // An unblockable bullet's damage goes through the victim's block too.
+            if (unblockable) hh.TakeDamage(dir * damage * dealDamageMultiplierr, hit.point, ownWeapon, ownPlayer, true, true);
+            else hh.CallTakeDamage(dir * damage * dealDamageMultiplierr, hit.point, ownWeapon, ownPlayer, true);
             hh.CallTakeForce(dir * force * Mathf.Sqrt(damage / 55f), ForceMode2D.Impulse, false, true, 0f);
         }
         SpawnEffects(hit, victim, dir);
@@ -441,13 +445,14 @@ public class MoveTransform : MonoBehaviour
 // Sweeps the bullet's path each frame: players within reach, colliders on `mask`, the floor and arena edges.
 public class RayCastTrail : MonoBehaviour
 {
-    public LayerMask mask = ~0;
+    public LayerMask mask = ~(1 << LayerMask.NameToLayer("Player")); // walls only: players are swept separately below
     public LayerMask playerMask = 0;
     public float size = 0.3f;
     private Vector3 lastPos;
     private bool started;
+    private float born;
 
-    private void Start() { lastPos = transform.position; started = true; }
+    private void Start() { lastPos = transform.position; started = true; born = Time.time; }
 
     private void LateUpdate()
     {
@@ -461,7 +466,8 @@ public class RayCastTrail : MonoBehaviour
         foreach (Player p in PlayerManager.instance.players.ToArray())
         {
             if (p == null || p.data.dead) continue;
-            if (p == ph.ownPlayer && Vector2.Distance(a, p.transform.position) < 2f) continue;
+            // The shooter is safe from a young bullet (first 0.25 s) and from one still next to them.
+            if (p == ph.ownPlayer && (Time.time - born < 0.25f || Vector2.Distance(a, p.transform.position) < 2f)) continue;
             Vector2 c = p.transform.position;
             Vector2 ab = b - a;
             float t = Mathf.Clamp01(Vector2.Dot(c - a, ab) / ab.sqrMagnitude);
@@ -482,7 +488,7 @@ public class RayCastTrail : MonoBehaviour
             }
         }
         Vector2 half = GameRunner.ArenaHalfSize;
-        if (b.y < GameRunner.FloorY) Wall(ph, new HitInfo { point = new Vector2(b.x, GameRunner.FloorY), normal = Vector2.up });
+        if ((int)mask != 0 && b.y < GameRunner.FloorY) Wall(ph, new HitInfo { point = new Vector2(b.x, GameRunner.FloorY), normal = Vector2.up });
         else if (Mathf.Abs(b.x) > half.x + 5f || Mathf.Abs(b.y) > half.y + 10f) Destroy(gameObject);
     }
 
@@ -671,6 +677,29 @@ public class NetworkPhysicsObject : MonoBehaviour
     public float speed = 1f;
     public float bulletPushMultiplier = 1f;
     public float sleepThreshold = 1f;
+
+    // The engine has no physics: this moves the object's dynamic body by gravity and velocity and rests it on the
+    // flat floor (bouncing by its material), telling the object of the landing through OnCollisionEnter2D.
+    private void FixedUpdate()
+    {
+        Rigidbody2D rb = GetComponent<Rigidbody2D>();
+        if (rb == null || !rb.simulated || rb.bodyType != RigidbodyType2D.Dynamic) return;
+        float dt = Time.fixedDeltaTime;
+        rb.velocity += Physics2D.gravity * rb.gravityScale * dt;
+        Vector3 p = transform.position + (Vector3)(rb.velocity * dt);
+        Collider2D col = GetComponent<Collider2D>();
+        float half = col != null ? col.bounds.extents.y : 0f;
+        if (p.y - half <= GameRunner.FloorY && rb.velocity.y <= 0f)
+        {
+            p.y = GameRunner.FloorY + half;
+            PhysicsMaterial2D mat = col != null ? col.sharedMaterial : null;
+            Vector2 v = rb.velocity;
+            rb.velocity = new Vector2(Mathf.MoveTowards(v.x, 0f, (mat != null ? mat.friction : 0.4f) * -Physics2D.gravity.y * dt),
+                v.y < -1f ? -v.y * (mat != null ? mat.bounciness : 0f) : 0f);
+            if (v.y < -1f) SendMessage("OnCollisionEnter2D", new Collision2D { relativeVelocity = v });
+        }
+        transform.position = p;
+    }
 }
 
 public class EnableEvent : MonoBehaviour { }

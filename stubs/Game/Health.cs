@@ -190,7 +190,6 @@ public class HealthHandler : Damagable
         if (data.playerVel != null) data.playerVel.simulated = false;
         if (data.stats != null && data.stats.remainingRespawns > 0)
         {
-            data.stats.remainingRespawns--;
             isRespawning = true;
             StartCoroutine(RespawnLater());
         }
@@ -203,6 +202,8 @@ public class HealthHandler : Damagable
         yield return new WaitForSeconds(2f);
         if (data != null && data.dead && isRespawning)
         {
+            // The respawn is used up as it happens: the count drops together with the revive.
+            if (data.stats != null) data.stats.remainingRespawns--;
             Revive(false);
             delayedReviveAction?.Invoke();
         }
@@ -425,7 +426,7 @@ public class DamageBox : MonoBehaviour
             if (p == null || p.data.dead) continue;
             Vector2 pp = p.transform.position;
             Vector2 closest = col != null && col.enabled ? col.ClosestPoint(pp) : (Vector2)transform.position;
-            if (Vector2.Distance(closest, pp) > 0.6f * Mathf.Max(1f, p.transform.localScale.x)) continue;
+            if (Vector2.Distance(closest, pp) > GameRunner.PlayerRadius(p)) continue; // touching the player's body
             if (lastHit.TryGetValue(p.playerID, out float t) && Time.time - t < cd) continue;
             lastHit[p.playerID] = Time.time;
             Vector2 dir = towardsCenterOfMap ? -pp : (awayFromMe ? pp - (Vector2)transform.position : Vector2.up);

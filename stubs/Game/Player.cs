@@ -373,9 +373,12 @@ public class OutOfBoundsHandler : MonoBehaviour
         if (Mathf.Abs(p.x) <= h.x && Mathf.Abs(p.y) <= h.y) return;
         Vector3 inside = new Vector3(Mathf.Clamp(p.x, -h.x, h.x), Mathf.Clamp(p.y, -h.y, h.y), p.z);
         data.transform.position = inside;
+        Vector2 push = ((Vector2)(inside - p)).normalized;
+        // The edge bounces the player back in (the outward part of its velocity is reflected).
+        float outward = Vector2.Dot(data.playerVel.Velocity, push);
+        if (outward < 0f) data.playerVel.Velocity -= 2f * outward * push;
         if (!data.block.IsBlocking())
         {
-            Vector2 push = ((Vector2)(inside - p)).normalized;
             data.healthHandler.CallTakeForce(push * 200f, ForceMode2D.Impulse, true, false, 0f);
             data.healthHandler.CallTakeDamage(push * 0.2f * data.maxHealth, inside, null, null, true);
         }

@@ -41,6 +41,11 @@ public class MapManager : MonoBehaviour
     {
         if (currentMap != null && currentMap.Map != null) return;
         currentMap = new MapWrapper { Map = new GameObject("Map").AddComponent<Map>() };
+        // The flat floor (top at GameRunner.FloorY) as a collider on Default, so ground casts find it.
+        var floor = new GameObject("Floor");
+        floor.transform.SetParent(currentMap.Map.transform, false);
+        floor.transform.position = new Vector3(0f, GameRunner.FloorY - 5f, 0f);
+        floor.AddComponent<BoxCollider2D>().size = new Vector2(GameRunner.ArenaHalfSize.x * 2f + 20f, 10f);
     }
 }
 

@@ -51,43 +51,36 @@ namespace ModdingUtils.Utils
             if (addToCardBar) CardBarUtils.instance.AddToBar(player, card);
         }
 
-        // Takes one card back: stats undone, OnRemoveCard, the removal callbacks, its bar square.
-        public CardInfo RemoveCardFromPlayer(Player player, int idx)
-        {
-            var list = player.data.currentCards;
-            if (idx < 0 || idx >= list.Count) return null;
-            var card = list[idx];
-            Undo(player, idx);
-            foreach (var cb in removalCallbacks.ToArray()) cb(player, card, idx);
-            CardBarUtils.instance.RemoveFromBar(player, card);
-            return card;
-        }
+        // Takes cards back as ModdingUtils does: every card off (OnRemoveCard, then the game's Player.FullReset puts the
+        // stats back to base), the removal callbacks, then the kept cards given again as a reassign; their bar squares go.
+        public CardInfo RemoveCardFromPlayer(Player player, int idx) => RemoveCardsFromPlayer(player, new[] { idx }).FirstOrDefault();
 
         public CardInfo[] RemoveCardsFromPlayer(Player player, int[] indices)
         {
-            return indices.Distinct().OrderByDescending(i => i).Select(i => RemoveCardFromPlayer(player, i))
-                .Where(c => c != null).Reverse().ToArray();
+            var list = player.data.currentCards.ToList();
+            var gone = indices.Where(i => i >= 0 && i < list.Count).Distinct().OrderBy(i => i).ToArray();
+            if (gone.Length == 0) return new CardInfo[0];
+            Wipe(player);
+            foreach (int i in gone) foreach (var cb in removalCallbacks.ToArray()) cb(player, list[i], i);
+            for (int i = 0; i < list.Count; i++) if (!gone.Contains(i)) AddCardToPlayer(player, list[i], true, "", 0f, 0f, false);
+            foreach (int i in gone) CardBarUtils.instance.RemoveFromBar(player, list[i]);
+            return gone.Select(i => list[i]).ToArray();
         }
 
         public CardInfo[] RemoveAllCardsFromPlayer(Player player, bool clearBar = true)
         {
             var removed = player.data.currentCards.ToArray();
-            for (int i = removed.Length - 1; i >= 0; i--) Undo(player, i);
+            Wipe(player);
             if (clearBar) CardBarUtils.instance.ClearCardBar(player);
             return removed;
         }
 
-        private static void Undo(Player player, int idx)
+        private static void Wipe(Player player)
         {
-            var card = player.data.currentCards[idx];
-            player.data.currentCards.RemoveAt(idx);
-            if (card == null) return;
-            var stats = card.GetComponent<ApplyCardStats>();
-            if (stats != null) stats.RemoveFrom(player);
-            var custom = card.GetComponent<CustomCard>();
-            if (custom == null) return;
             var p = PartsOf(player);
-            custom.OnRemoveCard(player, p.gun, p.gunAmmo, p.data, p.health, p.gravity, p.block, p.stats);
+            foreach (var card in player.data.currentCards.ToArray())
+                card?.GetComponent<CustomCard>()?.OnRemoveCard(player, p.gun, p.gunAmmo, p.data, p.health, p.gravity, p.block, p.stats);
+            player.FullReset();
         }
 
         public void AddCardValidationFunction(Func<Player, CardInfo, bool> function) => cardValidationFunctions.Add(function);

@@ -46,8 +46,11 @@ namespace UnboundLib.Cards
             var nameText = Child(front, "Text_Name").gameObject.AddComponent<TextMeshProUGUI>();
             var descText = Child(front, "Text_Description").gameObject.AddComponent<TextMeshProUGUI>();
             var background = Child(front, "Background");
-            var art = Child(background, "Art");
+            var art = Child(background, "Art"); art.gameObject.AddComponent<Image>();
+            Child(background, "UI_ParticleSystem");
+            Child(front, "FRAME").gameObject.AddComponent<Image>();
             Child(front, "CardRarityColor").gameObject.AddComponent<Image>();
+            canvas.gameObject.AddComponent<CardVisuals>();
 
             card.SetupCard(info, gun, stats, mods, block);
             info.cardName = card.GetTitle();

@@ -20,11 +20,8 @@ namespace UnboundLib.Networking
         public static void RPC(Type targetType, string methodName, params object[] data)
         {
             data ??= new object[] { null };
-            var method = targetType.GetMethods(Any)
-                .Where(m => m.Name == methodName && m.GetCustomAttribute<UnboundRPC>() != null)
-                .OrderByDescending(m => m.GetParameters().Length == data.Length)
-                .FirstOrDefault();
-            if (method == null) throw new MissingMethodException(targetType.FullName, methodName + " [UnboundRPC]");
+            var method = Find(targetType, methodName, data);
+            if (method == null) return;
             try { method.Invoke(null, Args(method, data)); }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {
@@ -32,8 +29,19 @@ namespace UnboundLib.Networking
             }
         }
 
-        // Offline there are no other clients.
-        public static void RPC_Others(Type targetType, string methodName, params object[] data) { }
+        // Offline there are no other clients; a missing handler is still reported.
+        public static void RPC_Others(Type targetType, string methodName, params object[] data) => Find(targetType, methodName, data ?? new object[] { null });
+
+        // The [UnboundRPC] method of that name (preferring one taking as many arguments as sent); a missing one is logged as an error.
+        private static MethodInfo Find(Type targetType, string methodName, object[] data)
+        {
+            var method = targetType.GetMethods(Any)
+                .Where(m => m.Name == methodName && m.GetCustomAttribute<UnboundRPC>() != null)
+                .OrderByDescending(m => m.GetParameters().Length == data.Length)
+                .FirstOrDefault();
+            if (method == null) UnityEngine.Debug.LogError("[UnboundLib] no [UnboundRPC] method " + targetType.FullName + "." + methodName);
+            return method;
+        }
 
         // Converts numbers to the parameter types (an int sent to a float parameter) and fills optional ones.
         internal static object[] Args(MethodBase method, object[] data)
