@@ -130,15 +130,3 @@ public class J13_KeyAbilityTests
         Assert.True(p2.data.health <= 100f - MechSuit.PunchMin, $"player 2 health {p2.data.health}");
     }
 }
-[Collection("Plugin")]
-public class J13_Tmp
-{
-    [Fact]
-    public void Tmp()
-    {
-        new J13_KeyAbilityTests().Mecha_suit_click_punches_instead_of_shooting();
-        int log = Debug.History.Count;
-        try { new J19_OnShootTests().Bullet_hell_fires_a_ring_of_eight_on_every_third_shot_that_spares_the_shooter(); }
-        catch (Exception e) { Assert.Fail(e.Message + "\n" + string.Join("\n", Debug.History.Skip(log).Select(x => x.Key + " " + x.Value))); }
-    }
-}

@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using EvtaLix.Effects;
+using HarmonyLib;
 using ModdingUtils.Utils;
 using UnityEngine;
 using Xunit;
@@ -50,9 +51,14 @@ public class J16_SummonTests
         Assert.False(Cards.instance.PlayerIsAllowedCard(p1, robot));
         Assert.True(Cards.instance.PlayerIsAllowedCard(p1, Kit.Card("Summons")));
 
-        // A plain pick phase (normal draws) never hands out a pet.
-        for (int i = 0; i < 5; i++) GameRunner.PickPhase();
-        Assert.DoesNotContain(p1.data.currentCards, c => Pets.Contains(c.cardName));
+        // Normal draws (CardChoice.SpawnUniqueCard, with the plugin's patches) never offer a pet.
+        CardChoice.instance.pickrID = p1.playerID;
+        for (int i = 0; i < 60; i++)
+        {
+            GameObject drawn = Traverse.Create(CardChoice.instance).Method("SpawnUniqueCard", Vector3.zero, Quaternion.identity).GetValue<GameObject>();
+            Assert.DoesNotContain(drawn.GetComponent<CardInfo>().cardName, Pets);
+            UnityEngine.Object.Destroy(drawn);
+        }
 
         // Holding every pet: Summons still offers one (the fallback is the whole pet list).
         foreach (string pet in Pets) Kit.Give(p1, pet);

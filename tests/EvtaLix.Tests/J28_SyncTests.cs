@@ -1,0 +1,85 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnboundLib.Networking;
+using Xunit;
+
+[Collection("Plugin")]
+public class J28_SyncTests
+{
+    static string SrcDir()
+    {
+        var d = new DirectoryInfo(Directory.GetCurrentDirectory());
+        while (d != null && !File.Exists(Path.Combine(d.FullName, "src", "EvtaLix.csproj"))) d = d.Parent;
+        if (d == null) d = new DirectoryInfo(Path.GetDirectoryName(typeof(J28_SyncTests).Assembly.Location));
+        while (d != null && !File.Exists(Path.Combine(d.FullName, "src", "EvtaLix.csproj"))) d = d.Parent;
+        return Path.Combine(d.FullName, "src");
+    }
+
+    // Top-level arguments after the method name; a `new object[] { … }` counts its items.
+    static int Count(string tail)
+    {
+        tail = tail.Trim();
+        if (tail.Length == 0) return 0;
+        tail = tail.Substring(1).Trim();
+        Match arr = Regex.Match(tail, @"^new\s+object\[\]\s*\{(.*)\}$", RegexOptions.Singleline);
+        if (arr.Success) tail = arr.Groups[1].Value;
+        int depth = 0, n = 1;
+        foreach (char ch in tail)
+            if ("([{".IndexOf(ch) >= 0) depth++;
+            else if (")]}".IndexOf(ch) >= 0) depth--;
+            else if (ch == ',' && depth == 0) n++;
+        return n;
+    }
+
+    [Fact]
+    public void Every_networking_rpc_the_built_code_sends_names_an_unbound_rpc_method_taking_what_is_sent()
+    {
+        string src = SrcDir();
+        var excluded = Regex.Matches(File.ReadAllText(Path.Combine(src, "EvtaLix.csproj")), "<Compile Remove=\"([^\"]+)\"")
+            .Select(m => Path.GetFullPath(Path.Combine(src, m.Groups[1].Value))).ToHashSet();
+        var call = new Regex(@"NetworkingManager\.RPC(?:_Others)?\(\s*typeof\(([\w.]+)\)\s*,\s*(?:nameof\(([\w.]+)\)|""(\w+)"")\s*(,[^;]*)?\)\s*;");
+        var types = typeof(EvtaLix.Plugin).Assembly.GetTypes();
+        var faults = new System.Collections.Generic.List<string>();
+        int calls = 0;
+        foreach (string f in Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories))
+        {
+            if (excluded.Contains(Path.GetFullPath(f)) || f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar)) continue;
+            foreach (Match m in call.Matches(File.ReadAllText(f)))
+            {
+                calls++;
+                string type = m.Groups[1].Value.Split('.').Last();
+                string name = m.Groups[2].Success ? m.Groups[2].Value.Split('.').Last() : m.Groups[3].Value;
+                int sent = Count(m.Groups[4].Value);
+                var handlers = types.Where(t => t.Name == type)
+                    .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    .Where(h => h.Name == name && h.GetCustomAttribute<UnboundRPC>() != null).ToList();
+                if (!handlers.Any(h => sent <= h.GetParameters().Length && sent >= h.GetParameters().Count(p => !p.HasDefaultValue)))
+                    faults.Add($"{Path.GetFileName(f)}: {type}.{name} with {sent} argument(s)");
+            }
+        }
+        Assert.True(calls > 150, "calls found: " + calls);
+        Assert.Empty(faults);
+    }
+
+    [Fact]
+    public void An_rpc_to_a_method_without_a_handler_is_logged_as_an_error_and_a_real_one_runs_here()
+    {
+        int from = UnityEngine.Debug.History.Count;
+        NetworkingManager.RPC(typeof(EvtaLix.Effects.Menace), "RPCA_NoSuchHandler", 1);
+        NetworkingManager.RPC_Others(typeof(EvtaLix.Effects.Menace), "RPCA_NoSuchHandler", 1);
+        Assert.Equal(2, Kit.Errors(from));
+
+        var (a, b) = Kit.Fresh();
+        b.data.stats.lifeSteal = 0.5f;
+        Kit.Give(a, "Menace");
+        var menace = typeof(EvtaLix.Effects.Menace);
+        menace.GetField("waiting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+        menace.GetField("applied", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        menace.GetField("ownerId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, a.playerID);
+        NetworkingManager.RPC(menace, "RPCA_Chosen", a.playerID, 3);
+        menace.GetField("waiting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        Assert.Equal(0f, b.data.stats.lifeSteal);
+    }
+}
