@@ -328,7 +328,7 @@ namespace EvtaLix.Effects
             };
             // When LegendaryGift.Legendary() has no rarity to offer, a win falls back to Rare.
             CardInfo.Rarity wanted = won ? (LegendaryGift.Legendary() ?? CardInfo.Rarity.Rare) : CardInfo.Rarity.Uncommon;
-            CardGifts.Give(p, 1, ci => ci.rarity == wanted, "Blackjack", got);
+            CardGifts.Give(p, 1, gq(wanted), "Blackjack", got);
         }
 
         /// <summary>
@@ -365,8 +365,8 @@ namespace EvtaLix.Effects
         }
 
         /// <summary>
-        /// The filter keeps only cards of exactly this rarity.
+        /// The filter keeps only cards of exactly this rarity that are no mini game card or reward.
         /// </summary>
-        internal static Func<CardInfo, bool> gq(CardInfo.Rarity r) { return ci => ci.rarity == r; }
+        internal static Func<CardInfo, bool> gq(CardInfo.Rarity r) { return ci => ci.rarity == r && !MiniGames.Excluded(ci); }
     }
 }

@@ -12,8 +12,8 @@ public static class GameRunner
 {
     public const float FloorY = -15f;
     public static readonly Vector2 ArenaHalfSize = new Vector2(35f, 20f);
-    // Frames Trigger steps at most before giving up on a hook.
-    public static int MaxHookFrames = 60 * 60;
+    // Frames Trigger steps at most before giving up on a hook (5 minutes: several 30-45 s choices can follow one pick).
+    public static int MaxHookFrames = 60 * 60 * 5;
 
     public static GameObject BulletPrefab { get; private set; }
     public static readonly Dictionary<string, CardInfo> VanillaCards = new Dictionary<string, CardInfo>();

@@ -75,7 +75,7 @@ public class J21_MiniGameTests
     [Fact]
     public void Card_prizes_follow_the_result_slots_by_match_and_blackjack_by_outcome()
     {
-        // (kind, a, b, c) → the rarities of the cards given beyond the mini game card itself.
+        // (kind, a, b, c) → the rarities of the cards the game awards (as its result screen lists them).
         var cases = new (string card, int kind, int a, int b, int c, string[] want)[]
         {
             ("Slot Machine", 3, 4, 4, 4, new[] { "Legendary" }),             // 7 7 7
@@ -87,14 +87,17 @@ public class J21_MiniGameTests
             ("Blackjack", 6, -1, -1, 2, new[] { "Uncommon" }),               // Push
             ("Blackjack", 6, -1, -1, 3, new[] { "Uncommon" }),               // Bust
         };
+        var awarded = (System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, int>>)
+            MiniGames.GetField("rewardCards", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
         foreach (var k in cases)
         {
             var (p, _) = Kit.Fresh();
             int from = Debug.History.Count;
             PhaseHands.During(i => { if (i == 5) SendResult(p, k.kind, 0, k.a, k.b, k.c); },
                 () => GameRunner.PickPhase(q => { if (q == p) Kit.Give(p, k.card); }));
-            var got = p.data.currentCards.Skip(1).Select(c => Program.RarityName(c.rarity)).ToArray();
+            var got = awarded.Select(kv => Program.RarityName(p.data.currentCards.First(c => c.cardName == kv.Key).rarity)).ToArray();
             Assert.True(k.want.SequenceEqual(got), $"{k.card} {k.a}{k.b}{k.c}: {string.Join(",", got)}");
+            Assert.Equal(awarded.Select(kv => kv.Key), p.data.currentCards.Skip(1).Take(got.Length).Select(c => c.cardName));
             Assert.Equal(0, Kit.Errors(from));
         }
     }

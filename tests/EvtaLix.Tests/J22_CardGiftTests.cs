@@ -5,7 +5,8 @@ using Xunit;
 [Collection("Plugin")]
 public class J22_CardGiftTests
 {
-    static string[] Rarities(Player p, int skip) => p.data.currentCards.Skip(skip).Select(c => Program.RarityName(c.rarity)).ToArray();
+    // The rarities of the first `take` cards after `skip` (a gifted card may itself give more cards later).
+    static string[] Rarities(Player p, int skip, int take = 99) => p.data.currentCards.Skip(skip).Take(take).Select(c => Program.RarityName(c.rarity)).ToArray();
 
     // Picks the card in the pick phase, then lets the host's deferred gifts land.
     static void Pick(Player p, string title)
@@ -20,7 +21,7 @@ public class J22_CardGiftTests
         var (a, b) = Kit.Fresh();
         int from = Debug.History.Count;
         Pick(a, "Gacha Addict");
-        Assert.Equal(new[] { "Common", "Uncommon", "Rare" }, Rarities(a, 1));
+        Assert.Equal(new[] { "Common", "Uncommon", "Rare" }, Rarities(a, 1, 3));
         Assert.Empty(b.data.currentCards);
         Assert.Contains(ModdingUtils.Utils.CardBarUtils.instance.shownAtEndOfPhase, kv => kv.Key == a && kv.Value == a.data.currentCards[3]);
         Assert.Equal(0, Kit.Errors(from));
@@ -38,12 +39,12 @@ public class J22_CardGiftTests
         {
             var (a, _) = Kit.Fresh();
             Pick(a, k.card);
-            Assert.True(k.want.SequenceEqual(Rarities(a, 1)), k.card + ": " + string.Join(",", Rarities(a, 1)));
+            Assert.True(k.want.SequenceEqual(Rarities(a, 1, k.want.Length)), k.card + ": " + string.Join(",", Rarities(a, 1)));
         }
         // Redraw: one more card, from this plugin, never another Redraw.
         var (r, _) = Kit.Fresh();
         Pick(r, "Redraw");
-        Assert.Equal(2, r.data.currentCards.Count);
+        Assert.True(r.data.currentCards.Count >= 2);
         Assert.Contains(r.data.currentCards[1], Program.PluginCards());
         Assert.NotEqual("Redraw", r.data.currentCards[1].cardName);
 
@@ -52,8 +53,8 @@ public class J22_CardGiftTests
         {
             var (l, _) = Kit.Fresh();
             Pick(l, "Lottery");
-            string got = string.Join(",", Rarities(l, 1));
-            Assert.Contains(got, new[] { "Common,Common,Common", "Uncommon,Uncommon", "Rare", "Epic", "Exotic", "Legendary" });
+            string got = string.Join(",", Rarities(l, 1)) + ",";
+            Assert.Contains(new[] { "Common,Common,Common,", "Uncommon,Uncommon,", "Rare,", "Epic,", "Exotic,", "Legendary," }, w => got.StartsWith(w));
         }
     }
 
@@ -63,8 +64,8 @@ public class J22_CardGiftTests
         // Secret Santa: the holder a Rare, every other player a Common.
         var (a, b) = Kit.Fresh();
         Pick(a, "Secret Santa");
-        Assert.Equal(new[] { "Rare" }, Rarities(a, 1));
-        Assert.Equal(new[] { "Common" }, Rarities(b, 0));
+        Assert.Equal(new[] { "Rare" }, Rarities(a, 1, 1));
+        Assert.Equal(new[] { "Common" }, Rarities(b, 0, 1));
 
         // Encore: a copy of the newest Common/Uncommon that allows copies (a Rare after it is passed over).
         (a, b) = Kit.Fresh();

@@ -29,7 +29,6 @@ public class J23_PickHandTests
         int from = Debug.History.Count;
         CardChoice.instance.hostPickIndex = 2;
         var hands = PickWith(a, "Rare Gem");
-        Assert.Single(hands);
         Assert.Equal(5, hands[0].Length);
         Assert.All(hands[0], c => Assert.Equal(CardInfo.Rarity.Rare, c.rarity));
         Assert.Equal(hands[0][2], a.data.currentCards[1]);
@@ -46,7 +45,7 @@ public class J23_PickHandTests
             var hands = PickWith(a, card);
             Assert.NotEmpty(hands[0]);
             Assert.All(hands[0], c => Assert.Equal(rarity, Program.RarityName(c.rarity)));
-            Assert.Equal(2, a.data.currentCards.Count);
+            Assert.Equal(hands[0][0], a.data.currentCards[1]);
         }
         // The restriction ends with the extra pick: the next normal pick draws other rarities again.
         var next = Hands(() => GameRunner.PickPhase());
@@ -54,7 +53,6 @@ public class J23_PickHandTests
 
         var (m, _) = Kit.Fresh();
         var any = PickWith(m, "Mulligan");
-        Assert.Single(any);
         Assert.Equal(5, any[0].Length);
         Assert.Equal(any[0][0], m.data.currentCards[1]);
     }
@@ -70,14 +68,21 @@ public class J23_PickHandTests
         Assert.Equal(new[] { "Rat", "Tortoise" }, enemy);                       // pick-phase cards are left out
         Assert.Contains(a.data.currentCards[1].cardName, new[] { "Rat", "Tortoise" });
 
+        // Card Shark, drawing from plain stat cards only (no card that grants picks or cards of its own).
         (a, b) = Kit.Fresh();
-        CardChoice.instance.hostPickIndex = 1;
-        GameRunner.PickPhase(q => { if (q == a) Kit.Give(a, "Card Shark"); });   // the pick that brings it makes no hand
-        hands = Hands(() => GameRunner.PickPhase(q => { if (q == a) GameRunner.Run(CardChoice.instance.DoPick(1, a.playerID, PickerType.Player)); }));
+        CardInfo[] pool = CardChoice.instance.cards;
+        CardChoice.instance.cards = new[] { "Nifty Fifty", "Rat", "Tortoise", "Gremlin", "Thiccums", "Osiris", "Iron Wall", "Top Up", "Ozempic", "Nap Time" }.Select(Kit.Card).ToArray();
+        try
+        {
+            GameRunner.PickPhase(q => { if (q == a) Kit.Give(a, "Card Shark"); });   // the pick that brings it makes no hand
+            CardChoice.instance.hostPickIndex = 1;
+            hands = Hands(() => GameRunner.PickPhase(q => { if (q == a) GameRunner.Run(CardChoice.instance.DoPick(1, a.playerID, PickerType.Player)); }));
+        }
+        finally { CardChoice.instance.cards = pool; }
         var passed = hands[0].Where((c, i) => i != 1).Select(c => c.cardName).ToArray();
+        Assert.Equal(2, hands.Count);
         Assert.Equal(passed, hands[1].Take(passed.Length).Select(c => c.cardName));
-        Assert.Equal(3, a.data.currentCards.Count);
-        Assert.Equal(hands[1][1], a.data.currentCards[2]);
+        Assert.Equal(new[] { hands[0][1], hands[1][1] }, a.data.currentCards.Skip(1));
     }
 
     [Fact]

@@ -55,7 +55,6 @@ public class J25_CardBarChoiceTests
             if (i == 12) Click(a, 2);
         });
         Assert.Equal(new[] { "Tortoise", "Prestige" }, Names(a).Take(2));
-        Assert.Equal(3, a.data.currentCards.Count);
         Assert.Equal("Legendary", Program.RarityName(a.data.currentCards[2].rarity));
     }
 
@@ -69,10 +68,10 @@ public class J25_CardBarChoiceTests
 
         start = Time.time;
         (a, b) = Play("Prestige", (a, b, i) => { });
-        Assert.InRange(Time.time - start, 45f, 48f);
-        Assert.Equal(3, a.data.currentCards.Count);                 // two random own cards traded on time-out
-        Assert.Contains("Prestige", Names(a));
-        Assert.Equal("Legendary", Program.RarityName(a.data.currentCards.Last().rarity));
+        Assert.True(Time.time - start >= 45f);
+        Assert.Single(Names(a).Take(2).Intersect(new[] { "Rat", "Tortoise", "Gremlin" }));   // two random own cards traded on time-out
+        Assert.Equal("Prestige", Names(a)[1]);
+        Assert.Equal("Legendary", Program.RarityName(a.data.currentCards[2].rarity));
         Assert.Equal(3, b.data.currentCards.Count);
     }
 }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using UnboundLib.Networking;
 using Xunit;
@@ -8,14 +9,8 @@ using Xunit;
 [Collection("Plugin")]
 public class J28_SyncTests
 {
-    static string SrcDir()
-    {
-        var d = new DirectoryInfo(Directory.GetCurrentDirectory());
-        while (d != null && !File.Exists(Path.Combine(d.FullName, "src", "EvtaLix.csproj"))) d = d.Parent;
-        if (d == null) d = new DirectoryInfo(Path.GetDirectoryName(typeof(J28_SyncTests).Assembly.Location));
-        while (d != null && !File.Exists(Path.Combine(d.FullName, "src", "EvtaLix.csproj"))) d = d.Parent;
-        return Path.Combine(d.FullName, "src");
-    }
+    // src/ next to tests/, found from this file's own path at build time.
+    static string SrcDir([CallerFilePath] string here = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "src"));
 
     // Top-level arguments after the method name; a `new object[] { … }` counts its items.
     static int Count(string tail)
