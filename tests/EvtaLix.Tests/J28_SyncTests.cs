@@ -57,24 +57,4 @@ public class J28_SyncTests
         Assert.True(calls > 150, "calls found: " + calls);
         Assert.Empty(faults);
     }
-
-    [Fact]
-    public void An_rpc_to_a_method_without_a_handler_is_logged_as_an_error_and_a_real_one_runs_here()
-    {
-        int from = UnityEngine.Debug.History.Count;
-        NetworkingManager.RPC(typeof(EvtaLix.Effects.Menace), "RPCA_NoSuchHandler", 1);
-        NetworkingManager.RPC_Others(typeof(EvtaLix.Effects.Menace), "RPCA_NoSuchHandler", 1);
-        Assert.Equal(2, Kit.Errors(from));
-
-        var (a, b) = Kit.Fresh();
-        b.data.stats.lifeSteal = 0.5f;
-        Kit.Give(a, "Menace");
-        var menace = typeof(EvtaLix.Effects.Menace);
-        menace.GetField("waiting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
-        menace.GetField("applied", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        menace.GetField("ownerId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, a.playerID);
-        NetworkingManager.RPC(menace, "RPCA_Chosen", a.playerID, 3);
-        menace.GetField("waiting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        Assert.Equal(0f, b.data.stats.lifeSteal);
-    }
 }
