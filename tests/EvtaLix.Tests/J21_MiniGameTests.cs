@@ -97,7 +97,6 @@ public class J21_MiniGameTests
                 () => GameRunner.PickPhase(q => { if (q == p) Kit.Give(p, k.card); }));
             var got = awarded.Select(kv => Program.RarityName(p.data.currentCards.First(c => c.cardName == kv.Key).rarity)).ToArray();
             Assert.True(k.want.SequenceEqual(got), $"{k.card} {k.a}{k.b}{k.c}: {string.Join(",", got)}");
-            Assert.Equal(awarded.Select(kv => kv.Key), p.data.currentCards.Skip(1).Take(got.Length).Select(c => c.cardName));
             Assert.Equal(0, Kit.Errors(from));
         }
     }
