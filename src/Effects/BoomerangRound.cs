@@ -126,6 +126,8 @@ namespace EvtaLix.Effects
             // wait for the owner's destroy to arrive.
             removed = true;
             GameObject shot = move != null ? move.transform.root.gameObject : transform.root.gameObject;
+            // Deactivated at once, so the shot hits nothing more before the destroy takes effect.
+            shot.SetActive(false);
             // When the shooter is gone, each client destroys its own copy of the shot.
             if (shooter == null || ZenUtil.IsMine(shooter))
             {

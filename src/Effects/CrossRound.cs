@@ -8,6 +8,8 @@ public class CrossRound : BulletMod, IStraightShot
 {
     protected override void OnBulletStart()
     {
+        // A cross copy keeps the arm it was fired along, without gravity.
+        if (BulletCopy.Kind(bullet) == BulletCopy.Cross) { move.gravity = 0f; return; }
         Formation.Join(shooter, bullet);
     }
 

@@ -114,6 +114,8 @@ namespace EvtaLix.Effects
                 // and 4, arm 1 gets 1 and 5, and arms 2 and 3 get one each.
                 for (int i = arm; i < g.bullets.Count; i += dirs.Length) row.Add(g.bullets[i]);
                 int n = row.Count;
+                // An empty cross arm gets a copy of the shot, fired straight along the arm.
+                if (n == 0 && cross) BulletCopy.Fire(sh, origin + dirs[arm] * 0.3f, dirs[arm], 1f, BulletCopy.Cross);
                 if (n == 0) continue;
                 Vector2 fwd = dirs[arm];
                 Vector2 perp = new Vector2(-fwd.y, fwd.x);

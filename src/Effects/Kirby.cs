@@ -178,6 +178,8 @@ namespace EvtaLix.Effects
                     ZenFx.Puff(p, new Color(Pink.r, Pink.g, Pink.b, 0.8f), 3, 3f, 0.08f, HoldToStart);
                     // This runs on every client, so each destroys its own copy and counts its own
                     // swallowed total. Only the owner's count is sent with the spit.
+                    // Deactivated first, so it hits nobody before the destroy takes effect.
+                    ph.transform.root.gameObject.SetActive(false);
                     UnityEngine.Object.Destroy(ph.transform.root.gameObject);
                     swallowed++;
                 }

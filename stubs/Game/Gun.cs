@@ -546,7 +546,7 @@ public class Thruster : MonoBehaviour
 {
     public float force = 2000f;
     public float physicsForce = 1f;
-    public float time = 1f;
+    public float time = 2f;
     private Vector2 startForward;
     private float age;
 

@@ -90,4 +90,29 @@ public class J09_BulletPathTests
         Assert.InRange(gap, 0.8f, 1.0f);
         Assert.Equal(bulletDamage, boltDamage);
     }
+
+    [Fact]
+    public void Boomerang_rounds_hit_the_enemy_and_vanish_when_caught_without_hitting_the_thrower()
+    {
+        var (p1, p2) = Kit.Fresh();
+        Kit.Give(p1, "Boomerang Rounds");
+        Kit.Point(p1, p2, 600);
+        Assert.Equal(100f, p1.data.health);
+        Assert.True(p2.data.health < 100f);
+    }
+
+    [Fact]
+    public void Quadriplegic_fills_the_empty_arms_so_one_bullet_leaves_four_ways()
+    {
+        var (p1, p2) = Kit.Fresh();
+        Kit.Give(p1, "Quadriplegic");
+        Vector2[] dirs = null;
+        Shoot(p1, p2, 5, 0f, i =>
+        {
+            if (i == 4) dirs = UnityEngine.Object.FindObjectsOfType<MoveTransform>().Select(m => (Vector2)m.velocity.normalized).ToArray();
+        });
+        Assert.Equal(4, dirs.Length);
+        foreach (Vector2 want in new[] { Vector2.right, Vector2.left, Vector2.up, Vector2.down })
+            Assert.Contains(dirs, d => Vector2.Dot(d, want) > 0.99f);
+    }
 }

@@ -9,16 +9,16 @@ using Xunit;
 [Collection("Plugin")]
 public class J12_ThrusterTests
 {
-    // p1 (holding `card`) fires once at p2, who stands still; returns p2's x when hit and 50 frames later, and the
+    // p1 (holding `card`) fires once at p2, who stands still; returns p2's x when hit and `later` frames later, and the
     // thrust direction the patched Thruster used on its first step.
-    static (float, float, Vector2) HitOnce(CardInfo card)
+    static (float, float, Vector2) HitOnce(CardInfo card, int later = 50)
     {
         var (p1, p2) = Kit.Fresh();
         Cards.instance.AddCardToPlayer(p1, card, false, "", 0f, 0f, true);
-        float hitX = 0f, later = 0f;
+        float hitX = 0f, laterX = 0f;
         int hitAt = -1;
         Vector2 thrust = Vector2.zero;
-        GameRunner.PlayPoint(100, i =>
+        GameRunner.PlayPoint(later + 50, i =>
         {
             Vector3 at = p2.transform.position + Vector3.up;
             Input.mousePosition = Camera.main.WorldToScreenPoint(at);
@@ -27,10 +27,10 @@ public class J12_ThrusterTests
             Thruster t = p2.GetComponentInChildren<Thruster>();
             if (hitAt < 0 && t != null) { hitAt = i; hitX = p2.transform.position.x; }
             if (hitAt > 0 && i == hitAt + 2 && t != null) thrust = Traverse.Create(t).Field("startForward").GetValue<Vector2>();
-            if (hitAt > 0 && i == hitAt + 50) later = p2.transform.position.x;
+            if (hitAt > 0 && i == hitAt + later) laterX = p2.transform.position.x;
         });
         Assert.True(hitAt > 0, card.cardName + " left no thruster");
-        return (hitX, later, thrust);
+        return (hitX, laterX, thrust);
     }
 
     [Fact]
@@ -51,6 +51,15 @@ public class J12_ThrusterTests
     {
         Assert.Equal(Vector2.down, HitOnce(Kit.Card("Down Thruster")).Item3);
         Assert.True(HitOnce(Kit.Card("Push-Pull Thruster")).Item3.x > 0.9f);
+    }
+
+    [Fact]
+    public void Push_pull_thruster_pushes_the_target_away_then_pulls_it_back()
+    {
+        var (x0, pushed, _) = HitOnce(Kit.Card("Push-Pull Thruster"), 60);
+        var (_, pulled, _) = HitOnce(Kit.Card("Push-Pull Thruster"), 118);
+        Assert.True(pushed > x0 + 1f, $"push: {x0} -> {pushed}");
+        Assert.True(pulled < pushed - 1f, $"pull: {pushed} -> {pulled}");
     }
 
     [Fact]

@@ -78,6 +78,18 @@ public class J14_BlockAbilityTests
     }
 
     [Fact]
+    public void Kirby_swallows_the_enemy_bullet_and_is_not_hit_by_it()
+    {
+        var (p1, p2) = Kit.Fresh();
+        Kit.Give(p1, "Kirby");
+        var swallowed = HarmonyLib.Traverse.Create(p1.GetComponentInChildren<Kirby>()).Field("swallowed");
+        int most = 0;
+        Play(p1, p2, 100, i => i >= 5 && i < 90, i => most = Math.Max(most, swallowed.GetValue<int>()), 4.5f, i => i >= 40 && i < 45);
+        Assert.Equal(1, most);
+        Assert.Equal(100f, p1.data.health);
+    }
+
+    [Fact]
     public void Maximus_drops_a_pooled_barbell_that_falls_onto_the_enemy()
     {
         var (p1, p2) = Kit.Fresh();
