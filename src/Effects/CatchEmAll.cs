@@ -109,7 +109,7 @@ namespace EvtaLix.Effects
             // leave ground; after that the spot is kept as is.
             for (int i = 0; i < 8 && Physics2D.OverlapCircle(p, 0.7f, ZenUtil.GroundMask) != null; i++)
             {
-                p -= dir.normalized * 0.6f + Vector2.up * 0.2f;
+                p += -dir.normalized * 0.6f + Vector2.up * 0.2f;
             }
             if (ZenUtil.ScreenBounds(out Vector2 lo, out Vector2 hi))
             {

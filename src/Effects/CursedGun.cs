@@ -55,8 +55,8 @@ namespace EvtaLix.Effects
         }
     }
 
-    // On the victim's own client: a cursed gun aims the opposite way, and a bowled player is driven
-    // in the roll's direction with no jumping.
+    // On the victim's own client: a cursed gun aims the opposite way, a moonwalking player walks the
+    // opposite way to the input, and a bowled player is driven in the roll's direction with no jumping.
     [HarmonyPatch(typeof(GeneralInput), "Update")]
     internal static class HitTricksInputPatch
     {
@@ -74,6 +74,8 @@ namespace EvtaLix.Effects
 
             if (Tricks.Active("CursedGun", id))
                 __instance.aimDirection = -wantAim;
+            if (Tricks.Active("Moonwalk", id))
+                __instance.direction = new Vector3(-__instance.direction.x, __instance.direction.y, __instance.direction.z);
             if (Tricks.Active("Bowled", id))
             {
                 int rollDir;

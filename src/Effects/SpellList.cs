@@ -14,6 +14,7 @@ namespace EvtaLix.Effects
             "Expelliarmus", "Stupefy", "Depulso", "Confundo", "Incendio",
             "Sectumsempra", "Avada Kedavra", "Protego", "Wingardium Leviosa",
             "Rictusempra", "Expecto Patronum", "Imperio", "Crucio", "Oppugno",
+            "Petrificus Totalus",
         };
 
         /// <summary>The spells this player may take, in random order, preferring those not

@@ -65,12 +65,13 @@ public static class GameRunner
         waveOnBlock.AddComponent<SpawnObjects>().objectToSpawn = new[] { blast };
 
         Card("Poison", CardThemeColor.CardThemeColorType.PoisonGreen, new ObjectsToSpawn { AddToProjectile = poison });
-        Card("Homing", CardThemeColor.CardThemeColorType.FirepowerYellow, new ObjectsToSpawn { AddToProjectile = homing });
+        Card("Homing", CardThemeColor.CardThemeColorType.FirepowerYellow, new ObjectsToSpawn { AddToProjectile = homing }).rarity = CardInfo.Rarity.Uncommon;
         Card("Explosive Bullet", CardThemeColor.CardThemeColorType.DestructiveRed, new ObjectsToSpawn { effect = boom });
-        Card("Thruster", CardThemeColor.CardThemeColorType.TechWhite, new ObjectsToSpawn { effect = thrust, stickToAllTargets = true, spawnOn = ObjectsToSpawn.SpawnOn.player });
+        Card("Thruster", CardThemeColor.CardThemeColorType.TechWhite, new ObjectsToSpawn { effect = thrust, stickToAllTargets = true, spawnOn = ObjectsToSpawn.SpawnOn.player }).rarity = CardInfo.Rarity.Uncommon;
         CardInfo shock = Card("Shockwave", CardThemeColor.CardThemeColorType.DefensiveBlue);
         shock.GetComponent<CharacterStatModifiers>().AddObjectToPlayer = waveOnBlock;
         shock.GetComponent<Block>().cdAdd = 0.25f;
+        shock.rarity = CardInfo.Rarity.Uncommon;
         CardInfo mayhem = Card("Mayhem", CardThemeColor.CardThemeColorType.FirepowerYellow, new ObjectsToSpawn { AddToProjectile = edge });
         mayhem.GetComponent<Gun>().reflects = 5;
         Resources.Register("0 cards/Mayhem", mayhem.gameObject);

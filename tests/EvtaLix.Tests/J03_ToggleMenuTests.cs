@@ -45,6 +45,7 @@ public class J03_ToggleMenuTests
             var shown = Enumerable.Range(0, grid.childCount).Select(grid.GetChild).Where(t => t.gameObject.activeSelf).Select(t => t.name).ToList();
             Assert.Contains("Stupefy", shown);
             Assert.Contains("Sorting Hat", shown);
+            Assert.Contains("Petrificus Totalus", shown);
             Assert.DoesNotContain("Bulber", shown);
 
             spells.GetComponentInChildren<Toggle>(true).isOn = false;

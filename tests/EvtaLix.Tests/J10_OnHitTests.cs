@@ -76,18 +76,40 @@ public class J10_OnHitTests
     }
 
     [Fact]
-    public void Catch_em_all_marks_on_hit_arms_on_block_and_the_next_round_pulls_the_mark_to_where_it_lands()
+    public void Moonwalk_makes_the_victim_walk_against_the_input_for_its_time()
+    {
+        var (p1, p2) = Kit.Fresh();
+        Kit.Give(p1, "Moonwalk");
+        int hitAt = -1;
+        float during = 0f, after = 0f;
+        Play(p1, p2, 260, i => i == 2, i =>
+        {
+            p2.data.input.moveInput = Vector3.right;
+            if (hitAt < 0 && p2.data.health < 100f) hitAt = i;
+            if (hitAt > 0 && i == hitAt + 60) during = p2.data.playerVel.Velocity.x;
+            if (hitAt > 0 && i == hitAt + 200) after = p2.data.playerVel.Velocity.x;
+        });
+        Assert.True(hitAt > 0, "no hit");
+        Assert.True(during < -5f, "during " + during);
+        Assert.True(after > 5f, "after " + after);
+        p2.data.input.moveInput = Vector3.zero;
+    }
+
+    [Fact]
+    public void Catch_em_all_marks_on_hit_arms_on_block_and_the_next_round_pulls_the_mark_to_where_it_lands_above_the_floor()
     {
         var (p1, p2) = Kit.Fresh();
         Kit.Give(p1, "Catch 'em all");
-        float xBefore = 0f;
+        float xBefore = 0f, caughtY = float.NaN;
         Play(p1, p2, 200, i => i == 2 || i == 120, i =>
         {
             p1.data.input.blockHeld = i == 80;
             if (i == 119) xBefore = p2.transform.position.x;
+            if (i > 120 && float.IsNaN(caughtY) && p2.transform.position.x < xBefore - 3f) caughtY = p2.transform.position.y;
             if (i >= 100) p1.data.input.aimInput = new Vector3(1f, -0.25f, 0f).normalized;   // the second round lands on the floor short of p2
         });
         Assert.True(xBefore > 9f);
         Assert.True(p2.transform.position.x < xBefore - 3f, "p2 at " + p2.transform.position.x);
+        Assert.True(caughtY > GameRunner.FloorY, "set down at y " + caughtY);
     }
 }

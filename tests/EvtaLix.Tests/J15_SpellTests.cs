@@ -84,7 +84,8 @@ public class J15_SpellTests
         var (p1, p2) = Kit.Fresh();
         int log = Debug.History.Count;
         string[] spells = { "Expelliarmus", "Stupefy", "Depulso", "Confundo", "Incendio", "Sectumsempra", "Avada Kedavra",
-            "Protego", "Wingardium Leviosa", "Rictusempra", "Expecto Patronum", "Imperio", "Crucio", "Oppugno" };
+            "Protego", "Wingardium Leviosa", "Rictusempra", "Expecto Patronum", "Imperio", "Crucio", "Oppugno",
+            "Petrificus Totalus" };
         GameRunner.PickPhase(p =>
         {
             if (p == p1) { Kit.Give(p1, "Elder Wand"); Kit.Give(p1, "Sorting Hat"); }

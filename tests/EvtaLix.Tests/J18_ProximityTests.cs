@@ -52,6 +52,7 @@ public class J18_ProximityTests
         Kit.Give(p1, "Clapping Cheeks");
         Play(p1, p2, 60, 0f, i => { if (i == 1) p1.transform.position += Vector3.up * 5f; });
         Assert.Equal(p2.data.maxHealth - ClappingCheeks.Damage, p2.data.health, 1);
+        Assert.Contains(Kit.Card("Clapping Cheeks").cardStats, s => s.stat == "Clap damage" && s.amount == ClappingCheeks.Damage.ToString());   // the text says what the clap does
         Assert.Equal(0, Kit.Errors(log));
     }
 

@@ -86,22 +86,24 @@ public class J23_PickHandTests
     }
 
     [Fact]
-    public void Good_boy_gives_the_round_winner_an_extra_pick_of_common_vanilla_cards_and_the_loser_none()
+    public void Good_boy_and_girl_give_the_round_winner_extra_picks_of_common_then_uncommon_vanilla_cards_and_the_loser_none()
     {
         var (a, b) = Kit.Fresh();
         int from = Debug.History.Count;
-        GameRunner.PickPhase(q => { if (q == a) Kit.Give(a, "Good Boy"); if (q == b) Kit.Give(b, "Good Boy"); });
+        GameRunner.PickPhase(q => { if (q == a) { Kit.Give(a, "Good Boy"); Kit.Give(a, "Good Girl"); } if (q == b) Kit.Give(b, "Good Boy"); });
         GameRunner.PlayPoint(30, i => { if (i == 5) b.data.healthHandler.CallTakeDamage(Vector2.up * 40f, b.transform.position, null, a); });
         GameRunner.EndRound();
         Assert.Equal(new[] { 0 }, GameRunner.Handler.GetRoundWinners());
         var hands = Hands(() => GameRunner.PickPhase(q => { }));
-        Assert.Single(hands);
+        Assert.Equal(2, hands.Count);
         Assert.All(hands[0], c => Assert.True(c.rarity == CardInfo.Rarity.Common && GameRunner.VanillaCards.ContainsValue(c), c.cardName));
-        Assert.Equal(2, a.data.currentCards.Count);
+        Assert.All(hands[1], c => Assert.True(c.rarity == CardInfo.Rarity.Uncommon && GameRunner.VanillaCards.ContainsValue(c), c.cardName));
+        Assert.Equal(4, a.data.currentCards.Count);
+        Assert.Equal(CardInfo.Rarity.Uncommon, a.data.currentCards[3].rarity);
         Assert.Single(b.data.currentCards);
         // Only the first pick phase after a round end grants it.
         GameRunner.PickPhase(q => { });
-        Assert.Equal(2, a.data.currentCards.Count);
+        Assert.Equal(4, a.data.currentCards.Count);
         Assert.Equal(0, Kit.Errors(from));
     }
 }
