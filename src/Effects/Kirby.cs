@@ -179,8 +179,9 @@ namespace EvtaLix.Effects
                     // This runs on every client, so each destroys its own copy and counts its own
                     // swallowed total. Only the owner's count is sent with the spit.
                     // Deactivated first, so it hits nobody before the destroy takes effect.
-                    ph.transform.root.gameObject.SetActive(false);
-                    UnityEngine.Object.Destroy(ph.transform.root.gameObject);
+                    GameObject shot = ph.transform.root.gameObject;
+                    shot.SetActive(false);
+                    UnityEngine.Object.Destroy(shot);
                     swallowed++;
                 }
                 else

@@ -92,7 +92,6 @@ public class J10_OnHitTests
         Assert.True(hitAt > 0, "no hit");
         Assert.True(during < -5f, "during " + during);
         Assert.True(after > 5f, "after " + after);
-        p2.data.input.moveInput = Vector3.zero;
     }
 
     [Fact]
