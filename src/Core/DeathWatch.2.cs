@@ -45,6 +45,7 @@ namespace EvtaLix.Core
                 // A player not yet seen counts as not dead before, so one already dead on first
                 // sight fires once.
                 wasDead.TryGetValue(player.playerID, out wasDeadBefore);
+                if (!dead && wasDeadBefore) { lastAttacker.Remove(player.playerID); }
                 wasDead[player.playerID] = dead;
                 if (dead && !wasDeadBefore)
                 {
@@ -53,6 +54,7 @@ namespace EvtaLix.Core
                     Player killer = null;
                     int attackerId;
                     if (lastAttacker.TryGetValue(player.playerID, out attackerId)) { killer = ZenUtil.GetPlayer(attackerId); }
+                    lastAttacker.Remove(player.playerID);
                     // Guarded so one failing subscriber does not stop the loop for other players
                     // this frame.
                     try { OnDied?.Invoke(player, pos, killer); }

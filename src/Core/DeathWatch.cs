@@ -41,6 +41,7 @@ namespace EvtaLix.Core
                 // A missing entry reads false, so a player already dead when first seen fires
                 // once.
                 wasDead.TryGetValue(p.playerID, out bool was);
+                if (!dead && was) lastAttacker.Remove(p.playerID);
                 wasDead[p.playerID] = dead;
                 if (dead && !was)
                 {
@@ -48,6 +49,7 @@ namespace EvtaLix.Core
                     Player killer = null;
                     // Killer is null when nobody else has hurt the player.
                     if (lastAttacker.TryGetValue(p.playerID, out int id)) killer = ZenUtil.GetPlayer(id);
+                    lastAttacker.Remove(p.playerID);
                     // A throwing handler is logged, and the remaining players are still checked.
                     try { OnDied?.Invoke(p, at, killer); }
                     catch (Exception e) { Debug.LogError($"[EvtaLix] death hook: {e}"); }
