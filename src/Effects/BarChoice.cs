@@ -277,6 +277,16 @@ namespace EvtaLix.Effects
 
             // Prestige: the owner picks exactly two cards out of their OWN bar.
             if (barOwner.playerID != ownerId) return;
+            // A square that is already marked keeps its own index; another copy of the same card
+            // takes an unmarked index holding that card.
+            var hit = instance.pickedSquare.FirstOrDefault(kv => kv.Value == square);
+            if (hit.Value != null) idx = hit.Key;
+            else if (instance.picked.Contains(idx))
+            {
+                var own = barOwner.data.currentCards;
+                for (int i = own.Count - 1; i >= 0; i--)
+                    if (!instance.picked.Contains(i) && own[i] != null && own[i].cardName == card.cardName) { idx = i; break; }
+            }
             // Clicking a selected card again deselects it and restores its size.
             if (instance.picked.Contains(idx))
             {

@@ -14,12 +14,12 @@ public class J25_CardBarChoiceTests
     static void Click(Player barOwner, int index) =>
         ExecuteEvents.Execute(CardBarUtils.instance.GetCardBarSquares(barOwner.playerID)[index], new PointerEventData(null), ExecuteEvents.pointerClickHandler);
 
-    // a holds Rat, Tortoise, Gremlin; b holds Nifty Fifty, Honk, Thiccums; a picks the card, then its hands act.
-    static (Player, Player) Play(string card, Action<Player, Player, int> hands)
+    // a holds Rat, Tortoise (or `second`), Gremlin; b holds Nifty Fifty, Honk, Thiccums; a picks the card, then its hands act.
+    static (Player, Player) Play(string card, Action<Player, Player, int> hands, string second = "Tortoise")
     {
         var (a, b) = Kit.Fresh();
         Kit.Give(b, "Nifty Fifty"); Kit.Give(b, "Honk"); Kit.Give(b, "Thiccums");
-        Kit.Give(a, "Rat"); Kit.Give(a, "Tortoise"); Kit.Give(a, "Gremlin");
+        Kit.Give(a, "Rat"); Kit.Give(a, second); Kit.Give(a, "Gremlin");
         PhaseHands.During(i => hands(a, b, i), () => GameRunner.PickPhase(q => { if (q == a) Kit.Give(a, card); }));
         EngineLoop.Step(30);
         return (a, b);
@@ -55,6 +55,10 @@ public class J25_CardBarChoiceTests
             if (i == 12) Click(a, 2);
         });
         Assert.Equal(new[] { "Tortoise", "Prestige" }, Names(a).Take(2));
+        Assert.Equal("Legendary", Program.RarityName(a.data.currentCards[2].rarity));
+
+        (a, b) = Play("Prestige", (a, b, i) => { if (i == 10) { Click(a, 0); Click(a, 1); } }, second: "Rat");   // both copies of Rat
+        Assert.Equal(new[] { "Gremlin", "Prestige" }, Names(a).Take(2));
         Assert.Equal("Legendary", Program.RarityName(a.data.currentCards[2].rarity));
     }
 
