@@ -61,9 +61,11 @@ namespace EvtaLix.Effects
             foreach (var m in Object.FindObjectsOfType<BusterMissile>())
                 if (m.Owner == owner) m.Explode(at, false);
             BusterMissile.BlastFx(at);
+            var rng = new System.Random(x.GetHashCode() ^ y.GetHashCode());
             for (int i = 0; i < 6; i++)
             {
-                var o = at + UnityEngine.Random.insideUnitCircle * 1.2f;
+                float a = (float)rng.NextDouble() * Mathf.PI * 2f, r = Mathf.Sqrt((float)rng.NextDouble()) * 1.2f;
+                var o = at + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * r;
                 var c = Breacher.SolidAt(o);
                 if (c != null) WallCarver.Carve(c, o, 2f);
             }
