@@ -386,7 +386,7 @@ namespace EvtaLix.Effects
     // along walls, pops on the first enemy it touches, and pops after 5 s regardless.
     public class KirbyStar : UnityEngine.MonoBehaviour
     {
-        static int nextSerial;
+        static readonly Dictionary<int, int> nextSerial = new Dictionary<int, int>();
         internal int serial;
         Player owner;
         Kirby ability;
@@ -413,7 +413,9 @@ namespace EvtaLix.Effects
             // Serials are offset by the owner's player id so stars from different players don't
             // collide while the counter stays under 100000. For example, player 2's seventh star
             // gets 7 + 200000 = 200007.
-            serial = ++nextSerial + owner.playerID * 100000;
+            nextSerial.TryGetValue(owner.playerID, out int n);
+            nextSerial[owner.playerID] = ++n;
+            serial = n + owner.playerID * 100000;
             vel = dir.normalized * Kirby.StarSpeed;
             netPos = transform.position;
             netVel = vel;
