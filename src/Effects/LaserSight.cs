@@ -375,11 +375,11 @@ namespace EvtaLix.Effects
             if (sight != null && mt != null)
             {
                 bool straight = false;
-                // Any bullet mod marked IStraightShot makes the sight trace the crosshair line
-                // with no gravity or drag.
+                // Any bullet mod marked IStraightShot on a gravity-free bullet makes the sight
+                // trace the crosshair line with no gravity or drag.
                 BulletMod[] mods = GetComponentsInChildren<BulletMod>(true);
                 for (int i = 0; i < mods.Length; i++)
-                    if (mods[i] is IStraightShot) { straight = true; break; }
+                    if (mods[i] is IStraightShot && mt.gravity <= 0.001f) { straight = true; break; }
                 sight.Learn(new LaserSight.Probe
                 {
                     gravity = mt.gravity, drag = mt.drag, dragMin = mt.dragMinSpeed,
