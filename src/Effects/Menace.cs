@@ -23,7 +23,7 @@ namespace EvtaLix.Effects
         /// <summary>
         /// Static state shared by the single Menace object; only one vote can be open at a time.
         /// </summary>
-        private static bool registered, waiting, done, applied;
+        private static bool registered, waiting, done, applied, sent;
         /// <summary>
         /// How many Menace copies each playerID has already voted for; cleared at game start and
         /// end.
@@ -75,7 +75,7 @@ namespace EvtaLix.Effects
             // counted as used.
             if (owner == null || !PlayerManager.instance.players.Any(x => x != null && x.teamID != owner.teamID))
             { yield break; }
-            waiting = true; done = false; applied = false;
+            waiting = true; done = false; applied = false; sent = false;
             ownerId = owner.playerID;
             timeLeft = TimeLimit;
             while (!done)
@@ -99,7 +99,7 @@ namespace EvtaLix.Effects
 
         void OnGUI()
         {
-            if (!waiting || done) { return; }
+            if (!waiting || done || sent) { return; }
             var owner = ZenUtil.GetPlayer(ownerId);
             // Only the owner's client shows the buttons; every other peer waits for the RPC.
             if (owner == null || !ZenUtil.IsMine(owner)) { return; }
@@ -127,7 +127,7 @@ namespace EvtaLix.Effects
                 if (GUI.Button(new Rect(bg.x + 20, bg.y + 76 + i * (h + gap), w - 40, h), Options[i], button))
                 {
                     // Set locally at once so a double click sends only one choice.
-                    done = true;
+                    sent = true;
                     NetworkingManager.RPC(typeof(Menace), nameof(RPCA_Chosen), ownerId, i);
                 }
             }
