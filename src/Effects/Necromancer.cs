@@ -80,10 +80,10 @@ namespace EvtaLix.Effects
             Player dead = ZenUtil.GetPlayer(deadId);
             if (necro != null)
             {
-                // Only the first Necromancer component is marked spent, matching CanRaise, which
-                // also checks only the first.
+                // Every Necromancer component is marked spent, so CanRaise, which checks only the
+                // first, agrees with all of them.
                 Necromancer[] ns = necro.GetComponentsInChildren<Necromancer>(true);
-                if (ns.Length > 0) ns[0].used = true;
+                foreach (Necromancer n in ns) n.used = true;
             }
             // The card is marked spent before this check, so if the dead player is gone the use is
             // still consumed.
