@@ -258,7 +258,7 @@ namespace EvtaLix.Effects
         {
             // Captured before clearing, so cooldown and burst follow only a real phase. End on an
             // idle effect only re-solidifies.
-            bool wasPhasing = Phasing;
+            bool wasPhasing = Phasing || this.glow != null;
             this.left = 0f;
             this.grace = 0f;
             if (wasPhasing)

@@ -118,6 +118,23 @@ public class J14_BlockAbilityTests
     }
 
     [Fact]
+    public void Phase_walk_turns_wall_collision_off_for_a_second_then_waits_its_cooldown()
+    {
+        var (p1, p2) = Kit.Fresh();
+        Kit.Give(p1, "Phase Walk");
+        var walls = p1.GetComponentInParent<PlayerCollision>();
+        p1.data.block.cooldown = 1f;                                      // blocks come back sooner than the phase
+        var off = new bool[4];
+        // phases at 20, ends at 80 in open space; the block at 120 falls in the 3 s cooldown, the one at 280 after it
+        Play(p1, p2, 300, i => i == 20 || i == 120 || i == 280, i =>
+        {
+            int k = Array.IndexOf(new[] { 22, 90, 122, 282 }, i);
+            if (k >= 0) off[k] = !walls.enabled;
+        });
+        Assert.Equal(new[] { true, false, false, true }, off);
+    }
+
+    [Fact]
     public void Clam_slam_only_from_the_air_and_hurts_by_the_fall()
     {
         var (p1, p2) = Kit.Fresh();
