@@ -544,8 +544,8 @@ namespace EvtaLix.Effects
                         owner.playerID, other.playerID, victim.playerID);
                     return;
                 }
-                // Hitting the marked foe again leaves the mark and its time unchanged.
-                if (other == victim) return;
+                // Hitting the marked foe again within 8 s leaves the mark and its time unchanged.
+                if (other == victim && Time.time - m.time <= MarkTime) return;
             }
             // An expired mark, or one whose player is gone or inactive, is replaced by the new
             // victim.

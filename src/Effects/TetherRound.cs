@@ -89,7 +89,7 @@ namespace EvtaLix.Effects
                     NetworkingManager.RPC(typeof(Tether), nameof(RPCA_Link), owner.playerID, first.playerID, victim.playerID);
                     return;
                 }
-                if (first == victim) return; // already marked; nothing to do
+                if (first == victim && Time.time - m.time <= MarkTime) return; // already marked; nothing to do
             }
             marks[owner.playerID] = new Mark { id = victim.playerID, time = Time.time };
             // The mark is stored only on the hitting client; the RPC only shows the effects to

@@ -76,6 +76,26 @@ public class J10_OnHitTests
     }
 
     [Fact]
+    public void Tether_links_the_marked_enemy_to_the_next_one_hit_and_a_stale_mark_is_renewed()
+    {
+        var (p1, p2) = Kit.Fresh();
+        Player p3 = GameRunner.MakePlayer(1);
+        p1.data.weaponHandler.gun.damage = 0.05f;
+        Kit.Give(p1, "Tether");
+        bool linked = false;
+        // p2 is hit at once and again after the 8 s mark ran out; p3 is hit a second after that
+        GameRunner.PlayPoint(700, i =>
+        {
+            if (i == 0) p3.transform.position = p1.transform.position + Vector3.left * 8f;     // behind p1, out of p2's line
+            Vector3 at = (i < 600 ? p2 : p3).transform.position + Vector3.up;
+            p1.data.input.aimInput = (at - p1.transform.position).normalized;
+            p1.data.input.shootHeld = i == 2 || i == 540 || i == 600;
+            linked |= UnityEngine.Object.FindObjectOfType<EvtaLix.Effects.Tether>() != null;
+        });
+        Assert.True(linked);
+    }
+
+    [Fact]
     public void Moonwalk_makes_the_victim_walk_against_the_input_for_its_time()
     {
         var (p1, p2) = Kit.Fresh();
