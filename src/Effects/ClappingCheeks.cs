@@ -84,7 +84,7 @@ namespace EvtaLix.Effects
             victim = v; from = a; to = v.transform.position;
             for (int i = 0; i < 3; i++)
             {
-                LineRenderer r = B29.Line(transform, "Zen_ClapRing", 0.12f, ClappingCheeks.Wave, 14, 3);
+                LineRenderer r = EffectKit.Line(transform, "Zen_ClapRing", 0.12f, ClappingCheeks.Wave, 14, 3);
                 r.positionCount = 13;
                 rings.Add(r);
             }
@@ -133,7 +133,7 @@ namespace EvtaLix.Effects
             {
                 ZenFx.Burst(to, new Color(ClappingCheeks.Wave.r, ClappingCheeks.Wave.g, ClappingCheeks.Wave.b, 0.7f), 0.3f, 2.4f, 0.22f);
                 ZenFx.Puff(to, ClappingCheeks.Wave, 6, 6f, 0.1f, 0.3f);
-                if (victim != null && ZenUtil.IsMine(victim)) B29.Shake(Vector2.down * 1.2f);
+                if (victim != null && ZenUtil.IsMine(victim)) EffectKit.Shake(Vector2.down * 1.2f);
             }
         }
     }

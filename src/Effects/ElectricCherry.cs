@@ -64,7 +64,7 @@ namespace EvtaLix.Effects
                 if (v.data.stunHandler != null) v.data.stunHandler.AddStun(Stun);
 
                 // Jagged crackle between the two.
-                LineRenderer line = B29.Line(ZenSprites.Root, "Zen_CherryBolt", 0.07f,
+                LineRenderer line = EffectKit.Line(ZenSprites.Root, "Zen_CherryBolt", 0.07f,
                     new Color(0.75f, 0.9f, 1f, 0.95f), 15, 1);
                 // Eight points give seven segments, with both ends pinned to the two players.
                 const int Segments = 8;

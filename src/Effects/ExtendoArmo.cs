@@ -432,7 +432,7 @@ namespace EvtaLix.Effects
                 arms = new LineRenderer[2];
                 for (int i = 0; i < 2; i++)
                 {
-                    arms[i] = B29.Line(ZenSprites.Root, "Zen_ExtendoArm", 0.18f, ac, 5, 6);
+                    arms[i] = EffectKit.Line(ZenSprites.Root, "Zen_ExtendoArm", 0.18f, ac, 5, 6);
                     arms[i].positionCount = 6;
                     arms[i].sharedMaterial = Limbs.SpriteMaterial();
                 }

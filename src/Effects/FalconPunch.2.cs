@@ -158,7 +158,7 @@ namespace EvtaLix.Effects
             ZenFx.Burst(atV, new Color(1f, 0.85f, 0.40f, 0.95f), 0.5f, blocked ? 2.5f : 5.5f, 0.30f);
             ZenFx.Burst(atV, new Color(Fire.r, Fire.g, Fire.b, 0.7f), 0.8f, blocked ? 3.5f : 8f, 0.45f);
             ZenFx.Puff(atV, new Color(0.95f, 0.5f, 0.15f, 0.9f), 18, 12f, 0.18f, 0.5f);
-            B29.Shake(new Vector2(dx, dy) * (blocked ? 1.5f : 4f));
+            EffectKit.Shake(new Vector2(dx, dy) * (blocked ? 1.5f : 4f));
 
             // Knock the victim, not us.
             if (!blocked && ZenUtil.IsMine(victim))
@@ -272,7 +272,7 @@ namespace EvtaLix.Effects
                         new Color(0.95f, 0.45f + Random.value * 0.30f, 0.10f, 0.85f), 1, 3f, 0.10f, 0.35f);
 
                 // only the owner's own view shakes while charging
-                if (ZenUtil.IsMine(owner)) B29.Shake(Random.insideUnitCircle * 0.2f * k);
+                if (ZenUtil.IsMine(owner)) EffectKit.Shake(Random.insideUnitCircle * 0.2f * k);
                 return;
             }
 

@@ -178,7 +178,7 @@ namespace EvtaLix.Effects
             ZenFx.Burst(at, new Color(1f, 0.85f, 0.4f, 0.95f), 0.5f, blocked ? 2.5f : 5.5f, 0.3f);
             ZenFx.Burst(at, new Color(Fire.r, Fire.g, Fire.b, 0.7f), 0.8f, blocked ? 3.5f : 8f, 0.45f);
             ZenFx.Puff(at, new Color(0.95f, 0.5f, 0.15f, 0.9f), 18, 12f, 0.18f, 0.5f);
-            B29.Shake(new Vector2(dx, dy) * (blocked ? 1.5f : 4f));
+            EffectKit.Shake(new Vector2(dx, dy) * (blocked ? 1.5f : 4f));
 
             // Knockback is applied only on the victim's own client. With direction (1, 0) the
             // velocity is (260, 50).
@@ -309,7 +309,7 @@ namespace EvtaLix.Effects
                     ZenFx.Puff(fist + Random.insideUnitCircle * 0.8f * sc,
                         new Color(0.95f, 0.45f + Random.value * 0.3f, 0.1f, 0.85f), 1, 3f, 0.1f, 0.35f);
                 }
-                if (ZenUtil.IsMine(owner)) B29.Shake(Random.insideUnitCircle * 0.2f * p);
+                if (ZenUtil.IsMine(owner)) EffectKit.Shake(Random.insideUnitCircle * 0.2f * p);
                 return;
             }
 

@@ -8,7 +8,7 @@ namespace EvtaLix.Effects
         // A jittery straight line that fades out.
         internal static void Bolt(Vector2 a, Vector2 b, Color c, float width, float life, float jitter, int points = 8)
         {
-            var lr = B29.Line(ZenSprites.Root, "Zen_Bolt", width, c, 18, 1);
+            var lr = EffectKit.Line(ZenSprites.Root, "Zen_Bolt", width, c, 18, 1);
             lr.positionCount = points;
             // Perpendicular to a→b. If a equals b, this is zero and the line gets no jitter.
             Vector2 axis = new Vector2(-(b - a).y, (b - a).x).normalized;

@@ -90,7 +90,7 @@ namespace EvtaLix.Effects
             core.transform.localScale = Vector3.one * 1.1f;
 
             // The chain: a line tiled with the band texture.
-            chain = B29.Line(transform, "Zen_GrappleChain", 0.26f, Color.white, 16, 0);
+            chain = EffectKit.Line(transform, "Zen_GrappleChain", 0.26f, Color.white, 16, 0);
             chain.material = ChainMaterial();
             chain.textureMode = LineTextureMode.Tile;
             chain.numCornerVertices = 2;
@@ -250,7 +250,7 @@ namespace EvtaLix.Effects
                     Vector2 close;
                     // Measured against the whole step from the last position, so a fast hook
                     // cannot pass through a player between frames.
-                    float dist = B29.SegDist(p.transform.position, from, pos, out close);
+                    float dist = EffectKit.SegDist(p.transform.position, from, pos, out close);
                     if (dist > ZenUtil.HitRadius(p) + GrabPad)
                     {
                         continue;

@@ -72,7 +72,7 @@ namespace EvtaLix.Effects
             if (isEnemy)
             {
                 // Only an enemy catch shakes the screen, in the direction of the pull.
-                B29.Shake(((Vector2)o.transform.position - (Vector2)v.transform.position).normalized * 1.2f);
+                EffectKit.Shake(((Vector2)o.transform.position - (Vector2)v.transform.position).normalized * 1.2f);
             }
         }
 

@@ -388,7 +388,7 @@ namespace EvtaLix.Effects
             }
             if (beam == null)
             {
-                beam = B29.Line(ZenSprites.Root, "Zen_GravityBeam", 0.12f, Beam.linear, 9, 2);
+                beam = EffectKit.Line(ZenSprites.Root, "Zen_GravityBeam", 0.12f, Beam.linear, 9, 2);
                 beam.positionCount = 12;
             }
             beam.enabled = true;

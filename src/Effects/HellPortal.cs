@@ -242,7 +242,7 @@ namespace EvtaLix.Effects
             var at = new Vector2(x, y);
             for (var i = 0; i < 3; i++)
             {
-                var line = B29.Line(ZenSprites.Root, "Zen_ClawSlash", 0.09f,
+                var line = EffectKit.Line(ZenSprites.Root, "Zen_ClawSlash", 0.09f,
                     new Color(1f, 0.35f, 0.1f, 0.9f), 16, 3);
                 // Three parallel diagonal slashes 0.28 apart, each 1.2 tall, centred on the
                 // victim.
@@ -280,7 +280,7 @@ namespace EvtaLix.Effects
 
             sr = gameObject.AddComponent<SpriteRenderer>();
             // Pivot near the bottom so scaling Y extends the hand upward from its rim base.
-            sr.sprite = B29.LoadPivot("Spr_DemonHand.png", 1.1f, new Vector2(0.5f, 0.04f));
+            sr.sprite = EffectKit.LoadPivot("Spr_DemonHand.png", 1.1f, new Vector2(0.5f, 0.04f));
             sr.flipX  = flip;
             sr.sortingLayerName = "MostFront";
             sr.sortingOrder = 10;

@@ -38,7 +38,7 @@ namespace EvtaLix.Effects
 
             var at = (Vector2)target.transform.position;
             // just under the body
-            var feet = at + Vector2.down * B29.BodyRadius(target);
+            var feet = at + Vector2.down * EffectKit.BodyRadius(target);
             // with ground below them, open on the ground instead
             var g = Physics2D.Raycast(at, Vector2.down, 14f, ZenUtil.GroundMask);
             // Colliders that belong to a player are skipped, so the gate does not open on top of

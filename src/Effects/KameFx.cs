@@ -94,18 +94,18 @@ namespace EvtaLix.Effects
             // few times a second so the ball reads as alive and discharging
             for (var i = 0; i < 3; i++)
             {
-                var arc = B29.Line(transform, "Zen_KameArc", 0.05f, new Color(0.7f, 0.9f, 1f, 0.8f), 15, 1);
+                var arc = EffectKit.Line(transform, "Zen_KameArc", 0.05f, new Color(0.7f, 0.9f, 1f, 0.8f), 15, 1);
                 arc.positionCount = 6;
                 arcs.Add(arc);
             }
 
             // the warning: a faint filled strip with drawn edges and caps
             var blue = new Color(0.45f, 0.75f, 1f, 1f);
-            warnFill = B29.Line(transform, "Zen_KameWarnFill", 2.6f, new Color(blue.r, blue.g, blue.b, 0.08f), 9, 0);
-            warnEdgeA = B29.Line(transform, "Zen_KameWarnEdge", 0.07f, blue, 10, 0);
-            warnEdgeB = B29.Line(transform, "Zen_KameWarnEdge", 0.07f, blue, 10, 0);
-            warnCapA = B29.Line(transform, "Zen_KameWarnCap", 0.07f, blue, 10, 0);
-            warnCapB = B29.Line(transform, "Zen_KameWarnCap", 0.07f, blue, 10, 0);
+            warnFill = EffectKit.Line(transform, "Zen_KameWarnFill", 2.6f, new Color(blue.r, blue.g, blue.b, 0.08f), 9, 0);
+            warnEdgeA = EffectKit.Line(transform, "Zen_KameWarnEdge", 0.07f, blue, 10, 0);
+            warnEdgeB = EffectKit.Line(transform, "Zen_KameWarnEdge", 0.07f, blue, 10, 0);
+            warnCapA = EffectKit.Line(transform, "Zen_KameWarnCap", 0.07f, blue, 10, 0);
+            warnCapB = EffectKit.Line(transform, "Zen_KameWarnCap", 0.07f, blue, 10, 0);
 
             // Subscribing here means every Init must be matched by the unsubscribe in OnDestroy,
             // or a reset would call Kill on a destroyed effect.
@@ -164,13 +164,13 @@ namespace EvtaLix.Effects
             }
 
             // Length is fixed at fire time; the beam does not re-measure if the caster moves.
-            length = B29.LengthToEdge(from, dir, 10f);
+            length = EffectKit.LengthToEdge(from, dir, 10f);
 
             // haze > body > bright core, all the same geometry
-            haze = B29.Line(transform, "Zen_KameHaze", 1f, new Color(Kamehameha.Blue.r, Kamehameha.Blue.g, Kamehameha.Blue.b, 0.14f), 11, 8);
-            outer = B29.Line(transform, "Zen_KameOuter", 1f, new Color(Kamehameha.Blue.r, Kamehameha.Blue.g, Kamehameha.Blue.b, 0.4f), 12, 8);
-            glowL = B29.Line(transform, "Zen_KameGlowLine", 1f, new Color(0.45f, 0.78f, 1f, 0.85f), 13, 8);
-            core = B29.Line(transform, "Zen_KameCoreLine", 1f, new Color(0.88f, 0.96f, 1f, 1f), 14, 8);
+            haze = EffectKit.Line(transform, "Zen_KameHaze", 1f, new Color(Kamehameha.Blue.r, Kamehameha.Blue.g, Kamehameha.Blue.b, 0.14f), 11, 8);
+            outer = EffectKit.Line(transform, "Zen_KameOuter", 1f, new Color(Kamehameha.Blue.r, Kamehameha.Blue.g, Kamehameha.Blue.b, 0.4f), 12, 8);
+            glowL = EffectKit.Line(transform, "Zen_KameGlowLine", 1f, new Color(0.45f, 0.78f, 1f, 0.85f), 13, 8);
+            core = EffectKit.Line(transform, "Zen_KameCoreLine", 1f, new Color(0.88f, 0.96f, 1f, 1f), 14, 8);
 
             muzzle = ZenSprites.MakeSprite("Zen_KameMuzzle", ZenSprites.Circle, from, new Color(0.7f, 0.88f, 1f, 0.9f), 15);
             muzzle.transform.SetParent(transform, true);
@@ -193,7 +193,7 @@ namespace EvtaLix.Effects
 
             ZenFx.Burst(from, new Color(0.7f, 0.9f, 1f, 0.9f), 0.5f, 6f, 0.35f);
             ZenFx.Burst(from, new Color(Kamehameha.Blue.r, Kamehameha.Blue.g, Kamehameha.Blue.b, 0.6f), 1f, 10f, 0.5f);
-            B29.Shake(dir * (owner != null && owner.IsMine() ? 3f : 1.5f));
+            EffectKit.Shake(dir * (owner != null && owner.IsMine() ? 3f : 1.5f));
         }
 
         void Update()
@@ -303,7 +303,7 @@ namespace EvtaLix.Effects
             // a faint tremor for the caster while it gathers
             if (owner.IsMine())
             {
-                B29.Shake(Random.insideUnitCircle * 0.25f * t);
+                EffectKit.Shake(Random.insideUnitCircle * 0.25f * t);
             }
 
             Warning(at, t);
@@ -322,7 +322,7 @@ namespace EvtaLix.Effects
             // Same fallback as in Init, so the strip follows aim even if aim is changed after
             // Init.
             var d = aim.sqrMagnitude > 0.01f ? aim.normalized : Vector2.right;
-            var len = B29.LengthToEdge(start, d, 10f);
+            var len = EffectKit.LengthToEdge(start, d, 10f);
             var end = start + d * len;
             // 1.3 either side gives a 2.6 wide strip, matching warnFill's width and the beam's
             // peak width.
@@ -421,7 +421,7 @@ namespace EvtaLix.Effects
             // a tremor, but only for the caster, and for them only WHILE FIRING
             if (owner.IsMine())
             {
-                B29.Shake(Random.insideUnitCircle * 0.5f * fade);
+                EffectKit.Shake(Random.insideUnitCircle * 0.5f * fade);
             }
 
             Hurt(tip, width);
@@ -460,7 +460,7 @@ namespace EvtaLix.Effects
                         continue;
                     }
 
-                    var seg = B29.SegDist(p.transform.position, from, tip, out _);
+                    var seg = EffectKit.SegDist(p.transform.position, from, tip, out _);
                     if (seg > reach + ZenUtil.HitRadius(p) * 0.8f)
                     {
                         continue;
@@ -484,7 +484,7 @@ namespace EvtaLix.Effects
                     continue;
                 }
 
-                if (B29.SegDist(ph.transform.position, from, tip, out _) > reach)
+                if (EffectKit.SegDist(ph.transform.position, from, tip, out _) > reach)
                 {
                     continue;
                 }

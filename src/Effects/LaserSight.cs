@@ -76,8 +76,8 @@ namespace EvtaLix.Effects
             GameObject go = new GameObject("Zen_LaserSight");
             Transform t = go.transform;
             t.SetParent(ZenSprites.Root, false);
-            glow = B29.Line(t, "Zen_LaserGlow", 0.24f, new Color(Red.r, Red.g, Red.b, 0.16f), 6, 4);
-            core = B29.Line(t, "Zen_LaserCore", 0.055f, new Color(1f, 0.25f, 0.22f, 0.85f), 7, 4);
+            glow = EffectKit.Line(t, "Zen_LaserGlow", 0.24f, new Color(Red.r, Red.g, Red.b, 0.16f), 6, 4);
+            core = EffectKit.Line(t, "Zen_LaserCore", 0.055f, new Color(1f, 0.25f, 0.22f, 0.85f), 7, 4);
             reticle = ZenSprites.MakeSprite("Zen_LaserReticle", ZenSprites.Load("Spr_Reticle.png", 0.9f),
                 Vector3.zero, new Color(1, 1, 1, 0.9f), 9);
             reticle.transform.SetParent(t, true);
@@ -232,7 +232,7 @@ namespace EvtaLix.Effects
                 foreach (Player e in hunters)
                 {
                     Vector2 cp;
-                    float d = B29.SegDist((Vector2)e.transform.position, (Vector2)pos, (Vector2)nextPos, out cp);
+                    float d = EffectKit.SegDist((Vector2)e.transform.position, (Vector2)pos, (Vector2)nextPos, out cp);
                     // An enemy counts as hit when the segment passes within three quarters of its
                     // hit radius.
                     if (d > ZenUtil.HitRadius(e) * 0.75f) continue;

@@ -335,11 +335,11 @@ public class SerpentFx : MonoBehaviour
         flash.transform.SetParent(transform, true);
         flash.flipX = !right;
 
-        body = ZenSprites.MakeSprite("Zen_SerpentBody", B29.LoadPivot("Spr_SerpentBody.png", BodyW, new Vector2(0.5f, 0f)), baseAt, Color.white, order: 13);
+        body = ZenSprites.MakeSprite("Zen_SerpentBody", EffectKit.LoadPivot("Spr_SerpentBody.png", BodyW, new Vector2(0.5f, 0f)), baseAt, Color.white, order: 13);
         body.transform.SetParent(transform, true);
         body.flipX = !right;
         body.enabled = false;
-        head = ZenSprites.MakeSprite("Zen_SerpentHead", B29.LoadPivot("Spr_SerpentHead.png", HeadW, new Vector2(0.09375f, 0.46086955f)), baseAt, Color.white, order: 14);
+        head = ZenSprites.MakeSprite("Zen_SerpentHead", EffectKit.LoadPivot("Spr_SerpentHead.png", HeadW, new Vector2(0.09375f, 0.46086955f)), baseAt, Color.white, order: 14);
         head.transform.SetParent(transform, true);
         head.enabled = false;
 
@@ -459,7 +459,7 @@ public class SerpentFx : MonoBehaviour
         {
             roared = true;
             ZenAudio.Play("Sfx_Roar.wav", 0.5f * Magikarp.SfxVolume, 1f);
-            B29.Shake(Vector2.up * 2.5f);
+            EffectKit.Shake(Vector2.up * 2.5f);
         }
         if (roared && age < BeamStart)
         {
@@ -538,9 +538,9 @@ public class SerpentFx : MonoBehaviour
         if (!beamOn)
         {
             beamOn = true;
-            outer = B29.Line(transform, "Zen_WaterOuter", 1f, new Color(0.1f, 0.3f, 0.6f, 0.45f).linear, 11);
-            mid = B29.Line(transform, "Zen_WaterMid", 1f, new Color(0.2f, 0.48f, 0.8f, 0.8f).linear, 12);
-            core = B29.Line(transform, "Zen_WaterCore", 1f, new Color(0.62f, 0.8f, 0.92f, 0.9f).linear, 13);
+            outer = EffectKit.Line(transform, "Zen_WaterOuter", 1f, new Color(0.1f, 0.3f, 0.6f, 0.45f).linear, 11);
+            mid = EffectKit.Line(transform, "Zen_WaterMid", 1f, new Color(0.2f, 0.48f, 0.8f, 0.8f).linear, 12);
+            core = EffectKit.Line(transform, "Zen_WaterCore", 1f, new Color(0.62f, 0.8f, 0.92f, 0.9f).linear, 13);
             splash = ZenSprites.MakeSprite("Zen_WaterSplash", ZenSprites.Circle, Mouth(), new Color(0.55f, 0.75f, 0.92f, 0.55f), 13);
             splash.transform.SetParent(transform, true);
             ZenAudio.Play("Sfx_Water.wav", 0.4f * Magikarp.SfxVolume, 1f);
@@ -552,7 +552,7 @@ public class SerpentFx : MonoBehaviour
         float fire = Mathf.Clamp01(life / 0.15f) * Mathf.Clamp01((Magikarp.BeamTime - life) / 0.25f);
         Vector2 from = Mouth();
         Vector2 dir = aim.normalized;
-        float target = B29.LengthToEdge(from, dir, 4f);
+        float target = EffectKit.LengthToEdge(from, dir, 4f);
         // The beam grows at 90 units/s but snaps shorter at once when the way ahead shrinks.
         beamLen = Mathf.MoveTowards(beamLen, target, 90f * dt);
         if (beamLen > target)
@@ -579,7 +579,7 @@ public class SerpentFx : MonoBehaviour
         }
         if (ZenUtil.IsMine(owner))
         {
-            B29.Shake(UnityEngine.Random.insideUnitCircle * 0.25f);
+            EffectKit.Shake(UnityEngine.Random.insideUnitCircle * 0.25f);
         }
         // The push runs in FixedUpdate, but the aim is current this frame, so the
         // geometry is handed over.

@@ -119,15 +119,15 @@ namespace EvtaLix.Effects
             heel = new SpriteRenderer[2];
             for (int i = 0; i < 2; i++)
             {
-                skin[i] = B29.Line(ZenSprites.Root, "Zen_PatrickLeg", 0.20f, LegColor().linear, 4, 6);
+                skin[i] = EffectKit.Line(ZenSprites.Root, "Zen_PatrickLeg", 0.20f, LegColor().linear, 4, 6);
                 skin[i].positionCount = 3;
                 // Leg i owns strands i * Threads to i * Threads + 3.
-                for (int t = 0; t < Threads; t++) { net[i * Threads + t] = B29.Line(ZenSprites.Root, "Zen_PatrickNet", NetWidth, Leather.linear, 6, 0); net[i * Threads + t].sharedMaterial = SpriteMaterial(); net[i * Threads + t].positionCount = NetPts; } // woven strands
-                boot[i] = B29.Line(ZenSprites.Root, "Zen_PatrickBoot", 0.20f, Leather, 7, 4);
+                for (int t = 0; t < Threads; t++) { net[i * Threads + t] = EffectKit.Line(ZenSprites.Root, "Zen_PatrickNet", NetWidth, Leather.linear, 6, 0); net[i * Threads + t].sharedMaterial = SpriteMaterial(); net[i * Threads + t].positionCount = NetPts; } // woven strands
+                boot[i] = EffectKit.Line(ZenSprites.Root, "Zen_PatrickBoot", 0.20f, Leather, 7, 4);
                 skin[i].sharedMaterial = boot[i].sharedMaterial = SpriteMaterial(); // solid shank + boot
                 boot[i].startColor = boot[i].endColor = Leather.linear;
                 // heel sprite (args: asset, px-per-unit, pivot)
-                heel[i] = ZenSprites.MakeSprite("Zen_PatrickHeel", B29.LoadPivot("Spr_Heel.png", 0.75f, new Vector2(0.17f, 0.05f)), player.transform.position, Color.white, 8);
+                heel[i] = ZenSprites.MakeSprite("Zen_PatrickHeel", EffectKit.LoadPivot("Spr_Heel.png", 0.75f, new Vector2(0.17f, 0.05f)), player.transform.position, Color.white, 8);
             }
         }
 

@@ -121,7 +121,7 @@ namespace EvtaLix.Effects
             }
             ZenFx.Burst(at, new Color(1f, 0.55f, 0.2f, 0.7f), 0.5f, 8f * (0.5f + power * 0.5f), 0.3f);
             ZenFx.Puff(at, new Color(0.45f, 0.4f, 0.38f, 0.9f), 12, 9f, 0.18f, 0.5f);
-            B29.Shake(Vector2.down * (1f + power * 2f));
+            EffectKit.Shake(Vector2.down * (1f + power * 2f));
         }
     }
 }

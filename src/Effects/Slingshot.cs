@@ -92,7 +92,7 @@ namespace EvtaLix.Effects
             float t = Mathf.InverseLerp(MinHold, FullHold, hold);
 
             if (band == null)
-                band = B29.Line(ZenSprites.Root, "Zen_SlingBand", 0.09f, Band, 19, 2);
+                band = EffectKit.Line(ZenSprites.Root, "Zen_SlingBand", 0.09f, Band, 19, 2);
             band.positionCount = 3;
             float pull = 0.6f + 1.6f * t;                         // grows with the hold
             Vector2 fork = o - d * pull;

@@ -252,8 +252,8 @@ namespace EvtaLix.Effects
             coil = new LineRenderer[2]; rim = new LineRenderer[2];
             for (int i = 0; i < 2; i++)
             {
-                rim[i] = B29.Line(ZenSprites.Root, "Zen_SlinkyRim", 0.08f, SteelDark.linear, 4, 0);
-                coil[i] = B29.Line(ZenSprites.Root, "Zen_SlinkyCoil", 0.045f, Steel.linear, 5, 0);
+                rim[i] = EffectKit.Line(ZenSprites.Root, "Zen_SlinkyRim", 0.08f, SteelDark.linear, 4, 0);
+                coil[i] = EffectKit.Line(ZenSprites.Root, "Zen_SlinkyCoil", 0.045f, Steel.linear, 5, 0);
                 foreach (var lr in new[] { rim[i], coil[i] })
                 { lr.sharedMaterial = Patrick.SpriteMaterial(); lr.positionCount = Coils * PtsPerCoil + 1; lr.numCapVertices = 0; }
             }

@@ -476,8 +476,8 @@ namespace EvtaLix.Effects
             for (int i = 0; i < Legs; i++)
             {
                 var l = legs[i];
-                l.outer = B29.Line(ZenSprites.Root, "Zen_SpiderLeg", 0.2f, Black.linear, 3, 4);
-                l.inner = B29.Line(ZenSprites.Root, "Zen_SpiderSheen", 0.05f, Sheen.linear, 4, 2);
+                l.outer = EffectKit.Line(ZenSprites.Root, "Zen_SpiderLeg", 0.2f, Black.linear, 3, 4);
+                l.inner = EffectKit.Line(ZenSprites.Root, "Zen_SpiderSheen", 0.05f, Sheen.linear, 4, 2);
                 foreach (var r in new[] { l.outer, l.inner })
                 {
                     r.sharedMaterial = Patrick.SpriteMaterial();

@@ -55,7 +55,7 @@ public class StaticShock : StackingEffect
         if (owner.IsMine()) owner.Damage(victim, Damage * Mathf.Max(1, stacks), dir);
 
         // a jagged little bolt from us to them, plus a spark of sound
-        var bolt = B29.Line(ZenSprites.Root, "Zen_StaticBolt", 0.06f, new Color(0.8f, 0.93f, 1f, 0.95f), 15, 1);
+        var bolt = EffectKit.Line(ZenSprites.Root, "Zen_StaticBolt", 0.06f, new Color(0.8f, 0.93f, 1f, 0.95f), 15, 1);
         bolt.positionCount = 6;
         Vector2 a = owner.transform.position, b = victim.transform.position;
         Vector2 perp = new Vector2(-(b - a).y, (b - a).x).normalized;

@@ -4,7 +4,7 @@ using EvtaLix.Core;
 
 namespace EvtaLix.Effects
 {
-    internal static class B29
+    internal static class EffectKit
     {
         public const float BorderX = 35.56f;
         public const float BorderY = 20f;
