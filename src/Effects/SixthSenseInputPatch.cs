@@ -8,7 +8,7 @@ namespace EvtaLix.Effects
     // Hands a pending SixthSense press to GeneralInput after its own Update,
     // once per request.
     [HarmonyPatch(typeof(GeneralInput), "Update")]
-    internal static class Batch47InputPatch
+    internal static class SixthSenseInputPatch
     {
         static void Postfix(GeneralInput __instance)
         {
