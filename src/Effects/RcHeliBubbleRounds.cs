@@ -16,7 +16,7 @@ using EvtaLix.Core;
 namespace EvtaLix.Effects
 {
     // helpers shared by the bullet mods below
-    internal static class Batch25Util
+    internal static class RoundUtil
     {
         private static Type syncType;
         private static bool looked;
@@ -88,7 +88,7 @@ namespace EvtaLix.Effects
             rotor = rr.transform;
             rotor.SetParent(body, true);
             HideDefaultVisuals(body);
-            if (ZenUtil.IsMine(shooter)) Batch25Util.SyncFromOwner(bullet);
+            if (ZenUtil.IsMine(shooter)) RoundUtil.SyncFromOwner(bullet);
         }
 
         protected override void OnBulletUpdate()
@@ -107,7 +107,7 @@ namespace EvtaLix.Effects
                     // direction to turn.
                     if (vel.sqrMagnitude < 1f) vel = want.normalized * startSpeed;
                     // Speed stays at startSpeed however sharp the turn.
-                    vel = Batch25Util.Rotate(vel, want, TurnRate * Time.deltaTime).normalized * startSpeed;
+                    vel = RoundUtil.Rotate(vel, want, TurnRate * Time.deltaTime).normalized * startSpeed;
                     move.velocity = vel;
                 }
             }
@@ -208,7 +208,7 @@ namespace EvtaLix.Effects
             Vector2 vel = t.GetValue<Vector2>();
             // Downward speed is dropped first so the launch is the full amount. Jump speed 22
             // gives 44 up.
-            vel.y = Mathf.Max(vel.y, 0f) + Batch25Util.JumpSpeed(v) * 2f;
+            vel.y = Mathf.Max(vel.y, 0f) + RoundUtil.JumpSpeed(v) * 2f;
             t.SetValue(vel);
         }
     }
