@@ -4,7 +4,7 @@ using UnboundLib;
 using UnboundLib.Networking;
 using EvtaLix.Core;
 using Object = UnityEngine.Object;
-using ZRandom = UnityEngine.Random;
+using Random = UnityEngine.Random;
 
 namespace EvtaLix.Effects
 {
@@ -144,18 +144,18 @@ namespace EvtaLix.Effects
             if (emberTimer <= 0f && age < closeTime)
             {
                 emberTimer = 0.03f;
-                var at  = (Vector2)transform.position + new Vector2(ZRandom.Range(-3f, 3f), ZRandom.Range(-0.2f, 0.3f));
+                var at  = (Vector2)transform.position + new Vector2(Random.Range(-3f, 3f), Random.Range(-0.2f, 0.3f));
                 // Despite the name, true means a smoke wisp (about 30%), which gets the dark
                 // colour, lower sorting order, larger scale and growth.
-                var ember = ZRandom.value < 0.3f;
+                var ember = Random.value < 0.3f;
                 var fx = ZenSprites.MakeSprite(ember ? "Zen_HellSmoke" : "Zen_HellEmber", ZenSprites.Circle, at,
-                    ember ? new Color(0.18f, 0.04f, 0.03f, 0.45f) : new Color(1f, ZRandom.Range(0.3f, 0.6f), 0.08f, 0.9f),
+                    ember ? new Color(0.18f, 0.04f, 0.03f, 0.45f) : new Color(1f, Random.Range(0.3f, 0.6f), 0.08f, 0.9f),
                     ember ? 7 : 13);
-                fx.transform.localScale = Vector3.one * (ember ? ZRandom.Range(0.4f, 0.8f) : ZRandom.Range(0.06f, 0.16f));
+                fx.transform.localScale = Vector3.one * (ember ? Random.Range(0.4f, 0.8f) : Random.Range(0.06f, 0.16f));
                 var mv = fx.gameObject.AddComponent<FxMover>();
                 mv.sprite    = fx;
-                mv.life      = ZRandom.Range(0.6f, 1.1f);
-                mv.velocity  = new Vector3(ZRandom.Range(-0.6f, 0.6f), ZRandom.Range(2.5f, 5f), 0f);
+                mv.life      = Random.Range(0.6f, 1.1f);
+                mv.velocity  = new Vector3(Random.Range(-0.6f, 0.6f), Random.Range(2.5f, 5f), 0f);
                 mv.gravity   = -1.5f;
                 if (ember) mv.growTo = fx.transform.localScale.x * 2.2f;     // smoke dilates as it rises
             }

@@ -6,7 +6,7 @@ using UnboundLib.Networking;
 using InControl;
 using Photon.Pun;
 using EvtaLix.Core;
-using ZRandom = UnityEngine.Random;
+using Random = UnityEngine.Random;
 
 namespace EvtaLix.Effects
 {
@@ -172,8 +172,8 @@ namespace EvtaLix.Effects
                     headBall.transform.position = HeadSpot(size) + Vector3.up * (Mathf.Sin(chargeAge * 6f) * 0.05f);
                     headBall.transform.localScale = Vector3.one * size;
                     headBall.transform.rotation = Quaternion.Euler(0f, 0f, chargeAge * -90f);
-                    if (ZRandom.value < 0.15f)
-                        ZenFx.Puff(headBall.transform.position + ((Vector3)ZRandom.insideUnitCircle * size * 0.5f),
+                    if (Random.value < 0.15f)
+                        ZenFx.Puff(headBall.transform.position + ((Vector3)Random.insideUnitCircle * size * 0.5f),
                             Snow, 1, 1.5f, 0.08f, 0.4f);
                 }
             }

@@ -2,7 +2,7 @@ using UnityEngine;
 using Photon.Pun;
 using EvtaLix.Core;
 using Object = UnityEngine.Object;
-using ZRandom = UnityEngine.Random;
+using Random = UnityEngine.Random;
 
 namespace EvtaLix.Effects
 {
