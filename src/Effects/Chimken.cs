@@ -43,14 +43,14 @@ namespace EvtaLix.Effects
         private static Chimken Find(int ownerId)
         {
             Player owner = ZenUtil.GetPlayer(ownerId);
-            return (UnityEngine.Object)owner == (UnityEngine.Object)null
+            return owner == null
                 ? null : owner.GetComponentInChildren<Chimken>();
         }
 
         private ChimkenRunner Runner(int id)
         {
             // Drops destroyed runners. An unknown id gives null.
-            this.runners.RemoveAll((ChimkenRunner r) => (UnityEngine.Object)r == (UnityEngine.Object)null);
+            this.runners.RemoveAll((ChimkenRunner r) => r == null);
             return this.runners.FirstOrDefault((ChimkenRunner r) => r.id == id);
         }
 
@@ -58,7 +58,7 @@ namespace EvtaLix.Effects
         private static void RPCA_Spawn(int ownerId, int id, float dx, float dy)
         {
             Chimken owner = Chimken.Find(ownerId);
-            if ((UnityEngine.Object)owner == (UnityEngine.Object)null || (UnityEngine.Object)owner.player == (UnityEngine.Object)null)
+            if (owner == null || owner.player == null)
             {
                 return;
             }
@@ -70,19 +70,19 @@ namespace EvtaLix.Effects
         {
             Chimken owner = Chimken.Find(ownerId);
             Player victim = ZenUtil.GetPlayer(victimId);
-            if ((UnityEngine.Object)owner == (UnityEngine.Object)null || (UnityEngine.Object)victim == (UnityEngine.Object)null)
+            if (owner == null || victim == null)
             {
                 return;
             }
             // The launch happens even if this client's runner is already gone. Its side then comes
             // from the owner's position.
             ChimkenRunner r = owner.Runner(id);
-            if ((UnityEngine.Object)r != (UnityEngine.Object)null)
+            if (r != null)
             {
                 r.Peck(victim);
             }
             float side = Mathf.Sign(victim.transform.position.x -
-                ((UnityEngine.Object)r != (UnityEngine.Object)null ? r.Pos.x : owner.player.transform.position.x));
+                (r != null ? r.Pos.x : owner.player.transform.position.x));
             if (side == 0f)
             {
                 side = 1f;
@@ -95,8 +95,8 @@ namespace EvtaLix.Effects
         private static void RPCA_Bonk(int ownerId, int id)
         {
             Chimken owner = Chimken.Find(ownerId);
-            ChimkenRunner r = (UnityEngine.Object)owner != (UnityEngine.Object)null ? owner.Runner(id) : null;
-            if ((UnityEngine.Object)r != (UnityEngine.Object)null)
+            ChimkenRunner r = owner != null ? owner.Runner(id) : null;
+            if (r != null)
             {
                 r.Bonk();
             }
@@ -125,7 +125,7 @@ namespace EvtaLix.Effects
         {
             foreach (ChimkenRunner r in this.runners)
             {
-                if ((UnityEngine.Object)r != (UnityEngine.Object)null)
+                if (r != null)
                 {
                     UnityEngine.Object.Destroy(r.gameObject);
                 }

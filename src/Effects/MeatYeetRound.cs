@@ -40,7 +40,7 @@ namespace EvtaLix.Effects
             }
             // Removes destroyed entries and any earlier entry of this round, so it is never listed
             // twice.
-            mine.RemoveAll((MeatYeetRound m) => m == null || m == (UnityEngine.Object)this);
+            mine.RemoveAll((MeatYeetRound m) => m == null || m == this);
 
             int cap = Copies >= 2 ? 4 : 2;
             // After this loop the count is below cap, so it never exceeds cap once Add runs. With
@@ -49,7 +49,7 @@ namespace EvtaLix.Effects
             {
                 MeatYeetRound old = mine[0];
                 mine.RemoveAt(0);
-                if ((UnityEngine.Object)old != (UnityEngine.Object)null)
+                if (old != null)
                 {
                     old.Kill();
                 }
@@ -63,7 +63,7 @@ namespace EvtaLix.Effects
             HideDefaultVisuals(this.dog);
 
             RayCastTrail trail = bullet.GetComponentInChildren<RayCastTrail>();
-            if ((UnityEngine.Object)trail != (UnityEngine.Object)null)
+            if (trail != null)
             {
                 trail.size *= HitboxScale;
             }
@@ -73,7 +73,7 @@ namespace EvtaLix.Effects
 
         protected override void OnBulletUpdate()
         {
-            if ((UnityEngine.Object)this.dog != (UnityEngine.Object)null)
+            if (this.dog != null)
             {
                 Vector2 v = this.move.velocity;
                 // Below a speed of 0.1 the direction is unreliable, so the last known direction is
@@ -124,7 +124,7 @@ namespace EvtaLix.Effects
             }
 
             // The round dies with its shooter, or once it is 30 seconds old.
-            if ((UnityEngine.Object)this.shooter == (UnityEngine.Object)null || this.shooter.data.dead
+            if (this.shooter == null || this.shooter.data.dead
                 || this.age > MeatYeetRound.MaxLife)
             {
                 this.Kill();
@@ -136,7 +136,7 @@ namespace EvtaLix.Effects
             // Unsubscribing keeps the static reset event from calling Kill on a destroyed round.
             ZenCleanup.OnReset -= this.Kill;
             List<MeatYeetRound> mine;
-            if ((UnityEngine.Object)this.shooter != (UnityEngine.Object)null
+            if (this.shooter != null
                 && MeatYeetRound.current.TryGetValue(this.shooter.playerID, out mine))
             {
                 mine.Remove(this);
@@ -167,8 +167,8 @@ namespace EvtaLix.Effects
             try
             {
                 GameObject mayhem = Resources.Load<GameObject>("0 cards/Mayhem");
-                Gun gun = (UnityEngine.Object)mayhem != (UnityEngine.Object)null ? mayhem.GetComponent<Gun>() : null;
-                if ((UnityEngine.Object)gun != (UnityEngine.Object)null
+                Gun gun = mayhem != null ? mayhem.GetComponent<Gun>() : null;
+                if (gun != null
                     && gun.objectsToSpawn != null
                     && gun.objectsToSpawn.Length > 0)
                 {

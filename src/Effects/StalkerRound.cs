@@ -35,7 +35,7 @@ namespace EvtaLix.Effects
         {
             // Counts time in the current phase. It resets on every phase change.
             this.phaseTime += Time.deltaTime;
-            if ((UnityEngine.Object)this.shooter == (UnityEngine.Object)null)
+            if (this.shooter == null)
             {
                 this.Kill();
                 return;
@@ -57,7 +57,7 @@ namespace EvtaLix.Effects
                     who = p;
                     break;
                 }
-                if ((UnityEngine.Object)who == (UnityEngine.Object)null)
+                if (who == null)
                 {
                     return;
                 }
@@ -71,7 +71,7 @@ namespace EvtaLix.Effects
                 }
                 // If the target is gone when the stare ends, the bullet is killed rather than left
                 // frozen.
-                if ((UnityEngine.Object)this.target == (UnityEngine.Object)null || !ZenUtil.IsActive(this.target))
+                if (this.target == null || !ZenUtil.IsActive(this.target))
                 {
                     this.Kill();
                     return;
@@ -88,7 +88,7 @@ namespace EvtaLix.Effects
             else
             {
                 // The hunt ends after 2.5 s, or as soon as the target is lost.
-                if (this.phaseTime >= StalkerRound.HuntLife || (UnityEngine.Object)this.target == (UnityEngine.Object)null
+                if (this.phaseTime >= StalkerRound.HuntLife || this.target == null
                     || !ZenUtil.IsActive(this.target))
                 {
                     this.Kill();
@@ -126,7 +126,7 @@ namespace EvtaLix.Effects
             Vector2 at = (Vector2)this.bullet.transform.position;
             // Without a PhotonView, or offline, the stare starts locally. Otherwise the lock
             // position is sent so every client freezes at the same point.
-            if ((UnityEngine.Object)view == (UnityEngine.Object)null || PhotonNetwork.OfflineMode)
+            if (view == null || PhotonNetwork.OfflineMode)
             {
                 this.StartStare(at, who);
                 return;
@@ -141,13 +141,13 @@ namespace EvtaLix.Effects
             // The bullet may be gone or dead by the time the RPC arrives. The lock is then
             // dropped.
             PhotonView view = PhotonNetwork.GetPhotonView(viewId);
-            if ((UnityEngine.Object)view == (UnityEngine.Object)null)
+            if (view == null)
             {
                 return;
             }
             StalkerRound live = view.GetComponentInChildren<StalkerRound>();
             Player who = ZenUtil.GetPlayer(targetId);
-            if ((UnityEngine.Object)live == (UnityEngine.Object)null || (UnityEngine.Object)who == (UnityEngine.Object)null
+            if (live == null || who == null
                 || !live.Live)
             {
                 return;
@@ -176,7 +176,7 @@ namespace EvtaLix.Effects
         /// </summary>
         private void LateUpdate()
         {
-            if (!this.Live || this.phase != Phase.Staring || (UnityEngine.Object)this.bullet == (UnityEngine.Object)null)
+            if (!this.Live || this.phase != Phase.Staring || this.bullet == null)
             {
                 return;
             }
@@ -227,7 +227,7 @@ namespace EvtaLix.Effects
             {
                 this.turnRate = 198f;
                 ProjectileHit hit = bullet.GetComponentInChildren<ProjectileHit>();
-                if ((UnityEngine.Object)hit != (UnityEngine.Object)null)
+                if (hit != null)
                 {
                     // Applied once at start, so it does not compound.
                     hit.damage *= 1.2f;
@@ -237,7 +237,7 @@ namespace EvtaLix.Effects
 
         protected override void OnBulletUpdate()
         {
-            if ((UnityEngine.Object)this.shooter == (UnityEngine.Object)null || this.age > PaperPlaneRound.Life)
+            if (this.shooter == null || this.age > PaperPlaneRound.Life)
             {
                 this.Kill();
                 return;
@@ -261,7 +261,7 @@ namespace EvtaLix.Effects
                         target = p;
                         break;
                     }
-                    if ((UnityEngine.Object)target != (UnityEngine.Object)null)
+                    if (target != null)
                     {
                         Vector2 toTarget = (Vector2)(target.transform.position - this.bullet.transform.position);
                         float desired = Mathf.Atan2(toTarget.y, toTarget.x) * Mathf.Rad2Deg;
@@ -276,7 +276,7 @@ namespace EvtaLix.Effects
             // velocity is replaced.
             this.move.velocity = new Vector3(Mathf.Cos(r), Mathf.Sin(r), 0f) * this.speed;
 
-            if ((UnityEngine.Object)this.plane != (UnityEngine.Object)null)
+            if (this.plane != null)
             {
                 this.plane.position = this.bullet.transform.position;
                 this.plane.rotation = Quaternion.Euler(0f, 0f, this.heading);
@@ -318,14 +318,14 @@ namespace EvtaLix.Effects
             }
 
             Spite spite = DeathCards.Find<Spite>(victim);
-            if ((UnityEngine.Object)spite != (UnityEngine.Object)null)
+            if (spite != null)
             {
                 // The killer is used only if it is on another team and still active. Otherwise the
                 // first target within 100 of the death point is used. With no target, nothing is
                 // fired.
-                Player to = (UnityEngine.Object)killer != (UnityEngine.Object)null
+                Player to = killer != null
                     && killer.teamID != victim.teamID && ZenUtil.IsActive(killer) ? killer : null;
-                if ((UnityEngine.Object)to == (UnityEngine.Object)null)
+                if (to == null)
                 {
                     foreach (Player p in ZenUtil.Targets(victim, where, 100f, false))
                     {
@@ -333,7 +333,7 @@ namespace EvtaLix.Effects
                         break;
                     }
                 }
-                if ((UnityEngine.Object)to != (UnityEngine.Object)null)
+                if (to != null)
                 {
                     Gun g = victim.data.weaponHandler.gun;
                     // With damage 1 and multiplier 1, this gives 55 * 0.5 = 27.5. It is clamped to
@@ -351,7 +351,7 @@ namespace EvtaLix.Effects
         {
             Player victim = ZenUtil.GetPlayer(victimId);
             Player target = ZenUtil.GetPlayer(targetId);
-            if ((UnityEngine.Object)victim == (UnityEngine.Object)null || (UnityEngine.Object)target == (UnityEngine.Object)null)
+            if (victim == null || target == null)
             {
                 return;
             }
