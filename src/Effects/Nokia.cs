@@ -23,10 +23,7 @@ namespace EvtaLix.Effects
         public const float Lifetime = 8f;
         public const float Size = 1.8f;
 
-        /// <summary>
-        /// Same value as CooldownSeconds, written out as a literal; both have to change together.
-        /// </summary>
-        protected override float BaseCooldown => 6f;
+        protected override float BaseCooldown => CooldownSeconds;
         protected override Color PipColor => new Color(0.4f, 0.55f, 0.75f);
 
         protected override bool OnBlockOwner()

@@ -90,9 +90,8 @@ namespace EvtaLix.Effects
                 {
                     continue;
                 }
-                // The 0.5 matches Tick. With maxHealth 100 and 2 stacks, each tick deals 5, which
-                // is 10/s.
-                float dmg = e.data.maxHealth * PerSecond * this.Stacks * 0.5f;
+                // With maxHealth 100 and 2 stacks, each tick deals 5, which is 10/s.
+                float dmg = e.data.maxHealth * PerSecond * this.Stacks * Tick;
                 player.Damage(e, dmg, (Vector2)e.transform.position - my);
                 any = true;
             }

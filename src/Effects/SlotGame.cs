@@ -47,8 +47,8 @@ namespace EvtaLix.Effects
             if (Finished) return;
             if (stopAt < 0f)
             {
-                // The 6 equals AutoStop, so the bar empties just as the reels stop by themselves.
-                Frac = 1f - t / 6f;
+                // The bar empties just as the reels stop by themselves.
+                Frac = 1f - t / SlotGame.AutoStop;
                 if (Pressed() || t >= SlotGame.AutoStop)
                 {
                     stopAt = t;

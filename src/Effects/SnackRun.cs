@@ -59,9 +59,9 @@ namespace EvtaLix.Effects
         private Player mate;
         private float t, spin;
         /// <summary>
-        /// Default toss height. It should match SnackRun.Arc, which is not read here.
+        /// Default toss height.
         /// </summary>
-        private float arc = 4f;
+        private float arc = SnackRun.Arc;
 
         public void Init(Vector2 start, Player target, bool self)
         {

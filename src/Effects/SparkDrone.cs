@@ -66,15 +66,15 @@ namespace EvtaLix.Effects
             int index  = Array.IndexOf(drones, this);
             // 120 degrees per second is one orbit every 3 seconds, and stacks share the circle
             // evenly: three drones sit 120 degrees apart.
-            float angle = (Time.time * 120f + 360f * index / Mathf.Max(1, drones.Length)) * Mathf.Deg2Rad;
+            float angle = (Time.time * OrbitSpeed + 360f * index / Mathf.Max(1, drones.Length)) * Mathf.Deg2Rad;
 
             // Placed in world space so the orbit does not turn with the player.
             var center = owner.transform.position;
-            transform.position = center + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * 1.6f;
+            transform.position = center + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * OrbitRadius;
             // Dividing by the owner's scale keeps the drone 0.45 world units wide: an owner at
             // scale 2 gives a local scale of 0.225. The floor of 0.01 avoids dividing by zero.
             float owner_scale = Mathf.Max(0.01f, owner.transform.lossyScale.x);
-            transform.localScale = Vector3.one * (0.45f / owner_scale);
+            transform.localScale = Vector3.one * (DroneSize / owner_scale);
 
             // Runs before the alive check so a beam already shown still fades while the owner is
             // down.

@@ -204,7 +204,7 @@ namespace EvtaLix.Effects
         /// <summary>
         /// Rises to 198 with two or more copies.
         /// </summary>
-        private float turnRate = 110f;
+        private float turnRate = TurnRate;
         private Transform plane;
 
         protected override void OnBulletStart()
