@@ -50,7 +50,7 @@ namespace EvtaLix.Effects
             hit = false;
             // The effect is created through this RPC on every client, including the owner's. The
             // owner's Update does nothing until it exists.
-            NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_Start), (object)player.playerID);
+            NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_Start), player.playerID);
             return true;
         }
 
@@ -77,7 +77,7 @@ namespace EvtaLix.Effects
                     // dash.
                     dashing = true;
                     dashDir = dir;
-                    NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_Go), (object)player.playerID, dir.x, dir.y);
+                    NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_Go), player.playerID, dir.x, dir.y);
                 }
                 return;
             }
@@ -98,7 +98,7 @@ namespace EvtaLix.Effects
                     hit = true;
                     bool blocked = enemy.data.block != null && enemy.data.block.IsBlocking();
                     if (!blocked) ZenUtil.Damage(player, enemy, Damage, dashDir);
-                    NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_Hit), (object)player.playerID, enemy.playerID,
+                    NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_Hit), player.playerID, enemy.playerID,
                         dashDir.x, dashDir.y, blocked);
                     // After contact the attacker bounces back at speed 8.
                     ZenUtil.SetVelocity(player, -dashDir * 8f);
@@ -109,7 +109,7 @@ namespace EvtaLix.Effects
 
             // This runs once the dash time is over, or on the frame after a hit. Clearing fx stops
             // this Update. The RPC ends the effect and lifts the shooting lock on every client.
-            NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_End), (object)player.playerID);
+            NetworkingManager.RPC(typeof(FalconPunch), nameof(RPCA_End), player.playerID);
             fx = null;
         }
 

@@ -53,7 +53,7 @@ public class Magikarp : KeyAbility
         cooldownLeft = Busy;
         // The seed goes to every client, so each FishFlop's System.Random produces the same hop
         // sequence and the flops look alike everywhere.
-        NetworkingManager.RPC(typeof(Magikarp), nameof(RPCA_Throw), player.playerID, (float)from.x, (float)from.y, (float)vel.x, (float)vel.y, UnityEngine.Random.Range(1, 1000000));
+        NetworkingManager.RPC(typeof(Magikarp), nameof(RPCA_Throw), player.playerID, from.x, from.y, vel.x, vel.y, UnityEngine.Random.Range(1, 1000000));
         return false;
     }
 
@@ -231,7 +231,7 @@ public class FishFlop : MonoBehaviour
             if (!sent && ZenUtil.IsMine(owner))
             {
                 sent = true;
-                NetworkingManager.RPC(typeof(Magikarp), nameof(Magikarp.RPCA_Evolve), owner.playerID, (float)transform.position.x, (float)transform.position.y);
+                NetworkingManager.RPC(typeof(Magikarp), nameof(Magikarp.RPCA_Evolve), owner.playerID, transform.position.x, transform.position.y);
             }
             return;
         }
@@ -526,7 +526,7 @@ public class SerpentFx : MonoBehaviour
             // The aim is broadcast at most about 16 times a second; RPCA_Aim smooths between
             // updates.
             aimTimer = 0.06f;
-            NetworkingManager.RPC_Others(typeof(Magikarp), nameof(Magikarp.RPCA_Aim), owner.playerID, (float)aim.x, (float)aim.y);
+            NetworkingManager.RPC_Others(typeof(Magikarp), nameof(Magikarp.RPCA_Aim), owner.playerID, aim.x, aim.y);
         }
     }
 
