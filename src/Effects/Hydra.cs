@@ -51,11 +51,11 @@ namespace EvtaLix.Effects
         private void OnDestroy()
         {
             ZenCleanup.OnReset -= Hide;
-            Destroy_();
+            DestroyHeads();
         }
 
-        private void Hide() => Destroy_();
-        private void Destroy_()
+        private void Hide() => DestroyHeads();
+        private void DestroyHeads()
         {
             // Safe to run repeatedly. Nulling the arrays makes Update rebuild the heads when the
             // player is next active.
@@ -94,7 +94,7 @@ namespace EvtaLix.Effects
         private void Update()
         {
             if (player == null || Retired) return;
-            if (!ZenUtil.IsActive(player) || player.data.dead) { Destroy_(); return; }
+            if (!ZenUtil.IsActive(player) || player.data.dead) { DestroyHeads(); return; }
             if (necks == null) Build();
 
             float dt = Time.deltaTime;
