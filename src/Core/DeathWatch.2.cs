@@ -31,6 +31,10 @@ namespace EvtaLix.Core
             instance = go.AddComponent<DeathWatch>();
         }
 
+        // Each point starts with no attackers on record.
+        private void Start() { ZenCleanup.OnReset += lastAttacker.Clear; }
+        private void OnDestroy() { ZenCleanup.OnReset -= lastAttacker.Clear; }
+
         private void LateUpdate()
         {
             if (PlayerManager.instance == null) { return; }
@@ -45,6 +49,7 @@ namespace EvtaLix.Core
                 // A player not yet seen counts as not dead before, so one already dead on first
                 // sight fires once.
                 wasDead.TryGetValue(player.playerID, out wasDeadBefore);
+                // A revived player starts a new life with no attacker on record.
                 if (!dead && wasDeadBefore) { lastAttacker.Remove(player.playerID); }
                 wasDead[player.playerID] = dead;
                 if (dead && !wasDeadBefore)
@@ -54,7 +59,6 @@ namespace EvtaLix.Core
                     Player killer = null;
                     int attackerId;
                     if (lastAttacker.TryGetValue(player.playerID, out attackerId)) { killer = ZenUtil.GetPlayer(attackerId); }
-                    lastAttacker.Remove(player.playerID);
                     // Guarded so one failing subscriber does not stop the loop for other players
                     // this frame.
                     try { OnDied?.Invoke(player, pos, killer); }

@@ -28,6 +28,10 @@ namespace EvtaLix.Core
             instance = go.AddComponent<DeathWatch>();
         }
 
+        // Each point starts with no attackers on record.
+        void Start() { ZenCleanup.OnReset += lastAttacker.Clear; }
+        void OnDestroy() { ZenCleanup.OnReset -= lastAttacker.Clear; }
+
         void LateUpdate()
         {
             if (PlayerManager.instance == null) return;
@@ -41,6 +45,7 @@ namespace EvtaLix.Core
                 // A missing entry reads false, so a player already dead when first seen fires
                 // once.
                 wasDead.TryGetValue(p.playerID, out bool was);
+                // A revived player starts a new life with no attacker on record.
                 if (!dead && was) lastAttacker.Remove(p.playerID);
                 wasDead[p.playerID] = dead;
                 if (dead && !was)
@@ -49,7 +54,6 @@ namespace EvtaLix.Core
                     Player killer = null;
                     // Killer is null when nobody else has hurt the player.
                     if (lastAttacker.TryGetValue(p.playerID, out int id)) killer = ZenUtil.GetPlayer(id);
-                    lastAttacker.Remove(p.playerID);
                     // A throwing handler is logged, and the remaining players are still checked.
                     try { OnDied?.Invoke(p, at, killer); }
                     catch (Exception e) { Debug.LogError($"[EvtaLix] death hook: {e}"); }
