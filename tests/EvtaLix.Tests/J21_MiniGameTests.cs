@@ -93,9 +93,14 @@ public class J21_MiniGameTests
         {
             var (p, _) = Kit.Fresh();
             int from = Debug.History.Count;
-            PhaseHands.During(i => { if (i == 5) SendResult(p, k.kind, 0, k.a, k.b, k.c); },
+            // Read on the result screen, 1 s in: a prize may itself start another game that clears the list.
+            string[] got = null;
+            PhaseHands.During(i =>
+                {
+                    if (i == 5) SendResult(p, k.kind, 0, k.a, k.b, k.c);
+                    if (i == 65) got = awarded.Select(kv => Program.RarityName(p.data.currentCards.First(c => c.cardName == kv.Key).rarity)).ToArray();
+                },
                 () => GameRunner.PickPhase(q => { if (q == p) Kit.Give(p, k.card); }));
-            var got = awarded.Select(kv => Program.RarityName(p.data.currentCards.First(c => c.cardName == kv.Key).rarity)).ToArray();
             Assert.True(k.want.SequenceEqual(got), $"{k.card} {k.a}{k.b}{k.c}: {string.Join(",", got)}");
             Assert.Equal(0, Kit.Errors(from));
         }
